@@ -1,0 +1,36 @@
+using AlveNia.Core.Services.ApiClient;
+using AlveNia.Mobile.Views;
+using AlveNia.Services.ApiClient;
+using AlveNia.Services.Local;
+
+
+namespace AlveNia.Mobile
+{
+    public partial class AppShell : Shell
+    {
+        #region Constructor
+        public AppShell()
+        {
+            InitializeComponent();
+
+            Routing.RegisterRoute("LanguagePage", typeof(LanguagePage));
+            Routing.RegisterRoute("WelcomePage", typeof(WelcomePage));
+            Routing.RegisterRoute("RegisterPage", typeof(RegisterPage));
+            Routing.RegisterRoute("ConnectionPage", typeof(ConnectionPage));
+            Routing.RegisterRoute("ValidationPage", typeof(ValidationPage));
+            Routing.RegisterRoute("CreateProjectInvite", typeof(CreateProjectInvite));
+            Routing.RegisterRoute("ScanDevice", typeof(ScanDevice));
+
+            Routing.RegisterRoute("HomePage", typeof(HomePage));
+            Routing.RegisterRoute("AccountPage", typeof(AccountPage));
+
+            Routing.RegisterRoute("ProjectDevicesView", typeof(ProjectDevicesView));
+            Routing.RegisterRoute("DeviceScheduleView", typeof(DeviceScheduleView));
+
+            Routing.RegisterRoute("ProjectSettingsPage", typeof(ProjectSettingsPage));
+            Routing.RegisterRoute("DeviceSettingsView", typeof(DeviceSettingsView));
+            Routing.RegisterRoute("HistoryView", typeof(HistoryView));
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,28 @@
+using CommunityToolkit.Maui.Views;
+using System;
+
+namespace AlveNia.Mobile.Components;
+
+public partial class UnpairModemPopup : Popup
+{
+	public UnpairModemPopup()
+	{
+		InitializeComponent();
+    }
+
+    /// <summary>
+    /// Results are lowercase "yes" and "no"; callers comparing the returned string must match this
+    /// casing.
+    /// </summary>
+    private void Yes_Button_Clicked(object sender, EventArgs e)
+    {
+        var result = "yes";
+        Close(result);
+    }
+
+    private void No_Button_Clicked(object sender, EventArgs e)
+    {
+        var result = "no";
+        Close(result);
+    }
+}

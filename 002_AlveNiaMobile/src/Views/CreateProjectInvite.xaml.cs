@@ -1,0 +1,12 @@
+namespace AlveNia.Mobile.Views;
+
+using ViewModel;
+
+public partial class CreateProjectInvite : ContentPage
+{
+    public CreateProjectInvite(CreateProjectInviteViewModel VM)
+    {
+        InitializeComponent();
+        BindingContext = VM;
+    }
+}

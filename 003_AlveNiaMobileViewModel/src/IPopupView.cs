@@ -1,0 +1,6 @@
+namespace AlveNia.Mobile.ViewModel;
+
+public interface IPopupView
+{
+    void Close();
+}

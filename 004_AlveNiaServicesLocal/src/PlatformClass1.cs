@@ -1,0 +1,5 @@
+namespace AlveNia.Services.Local;
+
+public class PlatformClass1
+{
+}
