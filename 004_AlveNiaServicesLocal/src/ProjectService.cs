@@ -4,7 +4,6 @@ using System.Text.Json;
 using AlveNia.Core.Model;
 using AlveNia.Core.Model.Accounts.Services;
 using AlveNia.Core.Model.DeviceManagement;
-using AlveNia.Core.Model.Enumerations;
 using AlveNia.Core.Model.Persistance;
 using AlveNia.Core.Model.Schedule;
 using AlveNia.Core.Model.Schedule.Services;
@@ -42,12 +41,12 @@ public class ProjectService : IProjectService
 
     public async Task<Project?> GetProject(string accountId, string projectid)
     {
-        return await _stateService.GetProject(accountId, projectid);
+        return await _stateService.GetProject(accountId, Guid.Parse(projectid));
     }
 
     public async Task DeleteProject(string accountId, Project project)
     {
-        await _stateService.DeleteProject(accountId, project);
+        await _stateService.DeleteProject(accountId, project.Id);
     }
 
     public async Task ReplaceModem(string accountId, Project project, Modem modem)

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Net.Http.Json;
 using System.Text.Json;
-using Obriza.Services.ClientAPI.Model;
 using AlveNia.Core.Model;
 using AlveNia.Core.Model.Accounts;
 using AlveNia.Core.Model.Accounts.Services;
@@ -28,6 +27,8 @@ public class StateService(
     #endregion
 
     #region Projects
+    public IEnumerable<Project> Projects { get; private set; } = [];
+
     public async Task<IEnumerable<Project>> LoadProjects(string accountId)
     {
         if (!IsInternetAccessAvailable)
@@ -58,6 +59,7 @@ public class StateService(
                 UpdateLocalProject(accountId, project);
                 mappedProjects.Add(project);
             }
+            Projects = mappedProjects;
             return mappedProjects;
         }
         throw new Exception(response.StatusCode.ToString());
