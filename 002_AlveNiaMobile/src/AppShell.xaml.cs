@@ -1,7 +1,4 @@
-using AlveNia.Core.Services.ApiClient;
 using AlveNia.Mobile.Views;
-using AlveNia.Services.ApiClient;
-using AlveNia.Services.Local;
 
 
 namespace AlveNia.Mobile

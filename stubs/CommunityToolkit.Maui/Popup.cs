@@ -1,5 +1,4 @@
-// Stands in for CommunityToolkit.Maui's Popup (v1 API). There is no screen, so an open popup is only
-// listed in OpenPopups; whoever draws the screen reads it there and taps the popup's content.
+// Stands in for CommunityToolkit.Maui's Popup (v1 API); with no screen, an open popup is only listed in OpenPopups.
 using Microsoft.Maui.Controls;
 
 namespace CommunityToolkit.Maui.Views;

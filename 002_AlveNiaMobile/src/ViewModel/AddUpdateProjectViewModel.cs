@@ -16,7 +16,6 @@ using Microsoft.Maui.Controls;
 
 using AlveNia.Core.Model.Persistance;
 using AlveNia.Core.Model.Schedule;
-using AlveNia.Mobile.ViewModel.Converters;
 
 
 

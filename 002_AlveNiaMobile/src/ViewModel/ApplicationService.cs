@@ -1,7 +1,4 @@
-using AlveNia.Core.Model.Device;
 using AlveNia.Core.Model.Persistance;
-using AlveNia.Core.Model.Projects;
-using AlveNia.Core.Model.Projects.Services;
 using AlveNia.Core.Model.Accounts.Services;
 using AlveNia.Core.Model.Accounts;
 using System;
@@ -9,7 +6,6 @@ using System.Threading.Tasks;
 using AlveNia.Mobile.Extension;
 using AlveNia.Core.Model;
 using Microsoft.Extensions.DependencyInjection;
-using static Android.Providers.ContactsContract.CommonDataKinds;
 using System.Timers;
 using static Microsoft.Maui.ApplicationModel.Communication.Sms;
 using AlveNia.Mobile;

@@ -4,8 +4,7 @@ using System.Collections.ObjectModel;
 using AlveNia.Core.Model.Persistance;
 using AlveNia.Core.Model.Schedule;
 using AlveNia.Mobile.Resources.Languages;
-using AlveNia.Mobile.View;
-using AlveNia.Mobile.View.Popups;
+using AlveNia.Mobile.Views;
 
 namespace AlveNia.Mobile.ViewModel
 {

@@ -41,7 +41,7 @@ namespace AlveNia.Mobile.ViewModel
             _project = project;
         }
 
-        public void Update(bool isModemConnected, DeviceStatus status)
+        public void Update(bool isModemConnected, AlveNia.Core.Model.Schedule.DeviceStatus status)
         {
             if (!(isModemConnected
                 && status != null

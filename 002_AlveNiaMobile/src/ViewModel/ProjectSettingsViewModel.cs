@@ -7,7 +7,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using AlveNia.Core.Model.Persistance;
 using AlveNia.Mobile.Resources.Languages;
-using AlveNia.Mobile.View;
+using AlveNia.Mobile.Views;
 
 namespace AlveNia.Mobile.ViewModel;
 

@@ -445,6 +445,18 @@ namespace AlveNia.Mobile.Resources.Languages {
             }
         }
         
+        internal static string Context_Menu_Cable {
+            get {
+                return ResourceManager.GetString("Context Menu Cable", resourceCulture);
+            }
+        }
+        
+        internal static string Context_Menu_Identify {
+            get {
+                return ResourceManager.GetString("Context Menu Identify", resourceCulture);
+            }
+        }
+        
         internal static string Day_0 {
             get {
                 return ResourceManager.GetString("Day_0", resourceCulture);

@@ -1,0 +1,6 @@
+namespace AlveNia.Mobile.ViewModel;
+
+// SHELL: to be written
+public partial class ConnectionPageViewModel
+{
+}
