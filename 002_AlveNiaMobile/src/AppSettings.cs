@@ -9,6 +9,13 @@ namespace AlveNia.Mobile
 
         private static string ServerUrl { get; set; }
 
+        /// <summary>
+        /// API_SERVER_URL points the app at another server (API, SignalR and sign-in), e.g. https://localhost:5443/.
+        /// </summary>
+        private static string ServerOverride => Environment.GetEnvironmentVariable("API_SERVER_URL") is { Length: > 0 } url
+            ? url.TrimEnd('/') + "/"
+            : null;
+
         #endregion
 
         #region Constructor
@@ -19,7 +26,7 @@ namespace AlveNia.Mobile
             ClientID = "00000000-0000-0000-0000-000000000000";
             SignUpSignInPolicy = "B2C_1_ROPC";
             Tenant = $"{TenantName}.onmicrosoft.com";
-            AuthorityUrl = $"https://{TenantName}.b2clogin.com/tfp/";
+            AuthorityUrl = ServerOverride is null ? $"https://{TenantName}.b2clogin.com/tfp/" : $"{ServerOverride}tfp/";
             UserAccessScope = $"https://{Tenant}/{ClientID}/access_as_user";
             UserNameFormat = "{0}@" + Tenant;
             PasswordFormat = "Pin:{0}";
@@ -51,6 +58,7 @@ namespace AlveNia.Mobile
         {
             get
             {
+                ServerUrl ??= ServerOverride;
                 if (ServerUrl == null)
                 {
                     try

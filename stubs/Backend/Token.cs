@@ -1,5 +1,7 @@
 // Stand-in for the B2C sign-in service: the ROPC token endpoint that MSAL calls (password and refresh_token grants).
 using System.Buffers.Text;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Json;
 
 namespace Backend;
@@ -27,18 +29,20 @@ public static class Token
             if (sub is null)
                 return Results.Json(new { error = "invalid_grant", error_description = "Unknown user, wrong PIN or expired grant." }, statusCode: 400);
 
+            // MSAL splits the home account id "{uid}.{utid}" at its last dot, so utid is a tenant GUID, as B2C sends.
+            var tenantId = new Guid(MD5.HashData(Encoding.UTF8.GetBytes(tenant.ToLowerInvariant())));
             var now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             var clientId = form["client_id"].ToString();
             var idToken = $"{Encode(new { alg = "none", typ = "JWT" })}.{Encode(new
             {
-                iss = $"{request.Scheme}://{request.Host}/{tenant}/v2.0/", sub = sub.Id, oid = sub.Id, aud = clientId, tfp = policy,
+                iss = $"{request.Scheme}://{request.Host}/{tenantId}/v2.0/", sub = sub.Id, oid = sub.Id, aud = clientId, tfp = policy,
                 name = sub.UserName, ver = "1.0", iat = now, nbf = now, exp = now + 3600
             })}.";
             return Results.Json(new
             {
                 access_token = tokens.Access, token_type = "Bearer", expires_in = 3600, ext_expires_in = 3600,
                 scope = string.Join(' ', form["scope"].ToString().Split(' ', StringSplitOptions.RemoveEmptyEntries).Except(_oidcScopes)),
-                id_token = idToken, client_info = Encode(new { uid = sub.Id, utid = tenant }), refresh_token = tokens.Refresh
+                id_token = idToken, client_info = Encode(new { uid = sub.Id, utid = tenantId }), refresh_token = tokens.Refresh
             });
         });
 
