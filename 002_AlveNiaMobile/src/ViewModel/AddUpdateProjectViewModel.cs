@@ -85,7 +85,7 @@ public partial class AddUpdateProjectViewModel: ObservableObject
     {
         // If no project in the shared state matches ProjectId, Project stays null and the page
         // shows the add label.
-        Project = _stateService.Projects.FirstOrDefault(project => project.Id == ProjectId);
+        Project = _stateService.Projects.FirstOrDefault(project => project.Id.ToString() == ProjectId);
 
         if (Project == null)
         {

@@ -1,12 +1,14 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Maui.Graphics;
+using System.ComponentModel.DataAnnotations;
 using System.Collections.ObjectModel;
 using AlveNia.Core.Model.Accounts;
 using AlveNia.Core.Model.Persistance;
 using AlveNia.Core.Model.Schedule;
 using AlveNia.Mobile.Extension;
 using AlveNia.Mobile.Resources.Languages;
+using AlveNia.Mobile.Views;
 
 namespace AlveNia.Mobile.ViewModel
 {
@@ -285,7 +287,7 @@ namespace AlveNia.Mobile.ViewModel
                 // item changed until the refresh in finally replaces the list.
                 item.Project.ModemId = null;
                 item.Project.Devices.Clear();
-                await item.Project.Save();
+                if (await item.Project.Save() is var result && result != ValidationResult.Success) throw new Exception(result.ErrorMessage);
 
                 await _shellService.DisplayAlert(AppResources.Alert_Title_Sucess, AppResources.Alert_Unassigned_Modem, AppResources.Alert_Button_OK);
             }

@@ -8,6 +8,7 @@ using System.Diagnostics.CodeAnalysis;
 using Microsoft.Maui.Graphics;
 using AlveNia.Core.Model.Persistance;
 using AlveNia.Mobile.Resources.Languages;
+using AlveNia.Mobile.Views;
 
 namespace AlveNia.Mobile.ViewModel
 {

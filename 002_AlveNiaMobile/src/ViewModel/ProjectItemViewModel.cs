@@ -1,6 +1,14 @@
 namespace AlveNia.Mobile.ViewModel;
 
-// SHELL: to be written
-public partial class ProjectItemViewModel
+/// <summary>
+/// An item of the home page's project list.
+/// </summary>
+public class ProjectItemViewModel
 {
+    public ProjectItemViewModel(ApplicationService appViewModel, ProjectViewModel project)
+    {
+        Project = project;
+    }
+
+    public ProjectViewModel Project { get; }
 }

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using AlveNia.Core.Model.Persistance;
@@ -151,7 +152,7 @@ public partial class ScanDeviceViewModel : PageViewModel
             }
             else
             {
-                await Project.Save();
+                if (await Project.Save() is var result && result != ValidationResult.Success) throw new Exception(result.ErrorMessage);
                 AppViewModel.PreviousView = "ScanDevice";
                 await _shellService.GoToAsync("HomePage");
             }

@@ -72,7 +72,7 @@ public partial class ScheduleViewModel : ObservableObject
 	internal virtual async Task OnAppearingAsync()
 	{
 
-		Project = _stateService.Projects.FirstOrDefault(project => project.Id == ProjectId);
+		Project = _stateService.Projects.FirstOrDefault(project => project.Id.ToString() == ProjectId);
 		// A new collection on each appearance keeps repeated visits from duplicating rows.
 		DeviceStatusViewModel = new ObservableCollection<DeviceStatusViewModel>();
 
@@ -115,7 +115,7 @@ public partial class ScheduleViewModel : ObservableObject
 		// The push connection is only requested when the project has a modem reference.
 		if (Project.Modem?.ModemReference != null) {
             // Let the UI update first, wait until we have updated the UI
-            await Task.Run(async () => await _notificationService.EnsureConnection((ulong)Project.Modem!.ModemReference!.Value));
+            await Task.Run(async () => await _notificationService.EnsureConnected((ulong)Project.Modem!.ModemReference!.Value));
         }
     }
 
