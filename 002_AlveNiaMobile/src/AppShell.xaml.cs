@@ -1,3 +1,4 @@
+using AlveNia.Mobile.Extension;
 using AlveNia.Mobile.Views;
 
 
@@ -9,6 +10,9 @@ namespace AlveNia.Mobile
         public AppShell()
         {
             InitializeComponent();
+
+            // Right to left for Arabic: the shell's pages inherit the direction of the chosen language.
+            SetBinding(FlowDirectionProperty, new Binding(nameof(ChangeDirection.FlowDirection), source: ChangeDirection.Instance));
 
             Routing.RegisterRoute("LanguagePage", typeof(LanguagePage));
             Routing.RegisterRoute("WelcomePage", typeof(WelcomePage));

@@ -58,5 +58,11 @@ public class MainActivity : MauiAppCompatActivity
 
     private static void ExtractNotificationData(Bundle extras)
     {
+        var data = new Dictionary<string, string>();
+        foreach (var key in extras.KeySet() ?? Array.Empty<string>())
+        {
+            data[key] = extras.GetString(key);
+        }
+        NotificationService.PushNotificationData(data);
     }
 }

@@ -38,12 +38,14 @@ public static class MauiProgram
                 })
                 .UseBarcodeScanning();
 
+#if ANDROID
         TimePickerHandler.Mapper.AppendToMapping("TimePicker", (handler, view) =>
         {
             //sets the background to transparent because otherworse this is rendered within a dialog which renders the same as ios, where no background should always
             //be set
             handler.PlatformView.SetBackgroundColor(Android.Graphics.Color.Transparent);
         });
+#endif
 
         SetupServices(builder);
         SetupPages(builder);

@@ -80,13 +80,13 @@ public partial class AddUpdateDevicePopup : Popup
             TimeSpan dur = new TimeSpan(int.Parse(HourPicker.SelectedItem.ToString()), int.Parse(MinutePicker.SelectedItem.ToString()), 0);
             // When the slot crosses midnight, ExtraTime holds the minutes past 24:00, e.g. 23:00
             // plus 2h gives ExtraTime 60 while Width stays 120.
-            if (StartTime.Time.Add(dur) <= TimeSpan.FromHours(24))
+            if (StartTime.Time.Value.Add(dur) <= TimeSpan.FromHours(24))
             {
-                result = new PopupData { Action = "Add", StartTime = StartTime.Time, Duration = dur, EndTime = EndTime.Time, StartPoint = (int)StartTime.Time.TotalMinutes, Width = (int)dur.TotalMinutes, ExtraTime = 0 };
+                result = new PopupData { Action = "Add", StartTime = StartTime.Time.Value, Duration = dur, EndTime = EndTime.Time.Value, StartPoint = (int)StartTime.Time.Value.TotalMinutes, Width = (int)dur.TotalMinutes, ExtraTime = 0 };
             }
             else
             {
-                result = new PopupData { Action = "Add", StartTime = StartTime.Time, Duration = dur, EndTime = EndTime.Time, StartPoint = (int)StartTime.Time.TotalMinutes, Width = (int)dur.TotalMinutes, ExtraTime = (int)((StartTime.Time.Add(dur)) - TimeSpan.FromHours(24)).TotalMinutes };
+                result = new PopupData { Action = "Add", StartTime = StartTime.Time.Value, Duration = dur, EndTime = EndTime.Time.Value, StartPoint = (int)StartTime.Time.Value.TotalMinutes, Width = (int)dur.TotalMinutes, ExtraTime = (int)((StartTime.Time.Value.Add(dur)) - TimeSpan.FromHours(24)).TotalMinutes };
             }
         }
         else
@@ -123,9 +123,9 @@ public partial class AddUpdateDevicePopup : Popup
         MinutePicker.SelectedItem ??= "0";
         TimeSpan dur = new(int.Parse(HourPicker.SelectedItem.ToString()), int.Parse(MinutePicker.SelectedItem.ToString()), 0);
         //Check if endTime goes over 00:00
-        if (StartTime.Time.Add(dur) < new TimeSpan(23, 59, 59))
+        if (StartTime.Time.Value.Add(dur) < new TimeSpan(23, 59, 59))
         {
-            EndTime.Time = StartTime.Time.Add(dur);
+            EndTime.Time = StartTime.Time.Value.Add(dur);
         }
         else
         {
@@ -145,10 +145,10 @@ public partial class AddUpdateDevicePopup : Popup
         if (StartTime == null)
             return;
         //round minutes down to a multiple of 5
-        if (EndTime.Time.Minutes % 5 != 0)
-            EndTime.Time = new TimeSpan(EndTime.Time.Hours, EndTime.Time.Minutes / 5 * 5, 0);
+        if (EndTime.Time.Value.Minutes % 5 != 0)
+            EndTime.Time = new TimeSpan(EndTime.Time.Value.Hours, EndTime.Time.Value.Minutes / 5 * 5, 0);
 
-        TimeSpan dur = EndTime.Time - StartTime.Time;
+        TimeSpan dur = EndTime.Time.Value - StartTime.Time.Value;
         HourPicker.SelectedItem ??= "0";
         MinutePicker.SelectedItem ??= "0";
 
@@ -183,15 +183,15 @@ public partial class AddUpdateDevicePopup : Popup
         TimeSpan dur = new(int.Parse(SelectedHours ?? (SelectedHours = "0")), int.Parse(SelectedMinutes ?? (SelectedMinutes = "0")), 0);
         // End time already matches the pickers, so the update from EndTime_PropertyChanged stops
         // here instead of setting EndTime again.
-        if (StartTime.Time.Add(dur) == EndTime.Time)
+        if (StartTime.Time.Value.Add(dur) == EndTime.Time)
         {
             SelectedMinutes = (dur.Minutes).ToString();
             return;
         }
         //Check if endTime goes over 00:00
-        if (StartTime.Time.Add(dur) < new TimeSpan(23, 59, 59))
+        if (StartTime.Time.Value.Add(dur) < new TimeSpan(23, 59, 59))
         {
-            EndTime.Time = StartTime.Time.Add(dur);
+            EndTime.Time = StartTime.Time.Value.Add(dur);
         }
         else
         {
@@ -211,14 +211,14 @@ public partial class AddUpdateDevicePopup : Popup
         TimeSpan dur = new(int.Parse(SelectedHours ?? (SelectedHours = "0")), int.Parse(SelectedMinutes ?? (SelectedMinutes = "0")), 0);
         // Same guard as in the minute handler, stopping picker and end-time updates from feeding
         // back into each other.
-        if (StartTime.Time.Add(dur) == EndTime.Time)
+        if (StartTime.Time.Value.Add(dur) == EndTime.Time)
         {
             return;
         }
         //Check if endTime goes over 00:00
-        if (StartTime.Time.Add(dur) < new TimeSpan(23, 59, 59))
+        if (StartTime.Time.Value.Add(dur) < new TimeSpan(23, 59, 59))
         {
-            EndTime.Time = StartTime.Time.Add(dur);
+            EndTime.Time = StartTime.Time.Value.Add(dur);
         }
         else
         {

@@ -120,6 +120,11 @@ public partial class DeviceItem : ContentView
         get => (ICommand)GetValue(ViewDeviceDetailsProperty);
         set => SetValue(ViewDeviceDetailsProperty, value);
     }
+    public ICommand AddNewDevice
+    {
+        get => (ICommand)GetValue(AddNewDeviceProperty);
+        set => SetValue(AddNewDeviceProperty, value);
+    }
     
     public ICommand NewDuration
     {
@@ -199,6 +204,10 @@ public partial class DeviceItem : ContentView
     
     public static readonly BindableProperty NewDurationProperty =
         BindableProperty.Create(nameof(NewDuration), typeof(ICommand), typeof(DeviceItem), null, BindingMode.OneWay );
+
+    // The "add device" command of the legacy SchedulePage.
+    public static readonly BindableProperty AddNewDeviceProperty =
+        BindableProperty.Create(nameof(AddNewDevice), typeof(ICommand), typeof(DeviceItem), null, BindingMode.OneWay );
     
     public static readonly BindableProperty HasUpstreamLinkProperty =
         BindableProperty.Create(nameof(HasUpstreamLink), typeof(bool), typeof(DeviceItem), default(bool), propertyChanged: null, defaultBindingMode: BindingMode.OneWay );

@@ -6,9 +6,40 @@ namespace AlveNia.Mobile.Views
 {
     public partial class HomePage : ContentPage
     {
-        public HomePage()
+        private readonly ApplicationService _appViewModel;
+
+        public HomePage(ApplicationService appViewModel)
         {
+            _appViewModel = appViewModel;
             InitializeComponent();
+            BindingContext = appViewModel.HomeView;
+        }
+
+        private HomePageViewModel ViewModel => (HomePageViewModel)BindingContext;
+
+        /// <summary>
+        /// HomeView is rebuilt after the shared views are reset (e.g. a language change), so it is
+        /// taken again each time the page appears.
+        /// </summary>
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            BindingContext = _appViewModel.HomeView;
+            await ViewModel.OnNavigatedTo(new CancellationTokenSource());
+        }
+
+        /// <summary>
+        /// A new token source, because the previous one may have been cancelled.
+        /// </summary>
+        private async void Reload_Button_Clicked(object sender, EventArgs e)
+        {
+            ViewModel.Projects.Clear();
+            await ViewModel.OnNavigatedTo(new CancellationTokenSource());
+        }
+
+        private void Cancel_Button_Clicked(object sender, EventArgs e)
+        {
+            ViewModel.CancelOperation();
         }
 
         private static DataTemplate CreateProjectItemTemplate()

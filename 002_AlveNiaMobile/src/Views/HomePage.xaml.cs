@@ -8,6 +8,7 @@ namespace AlveNia.Mobile.Views;
 
 public partial class HomePage : ContentPage
 {
+	private Label title;
 
 	private void InitializeComponent()
 	{
@@ -218,6 +219,7 @@ public partial class HomePage : ContentPage
 		};
 
 		collectionViewProject.SetValue(StructuredItemsView.ItemsLayoutProperty, gridItemsLayout);
+		collectionViewProject.ItemTemplate = CreateProjectItemTemplate();
 
 		grid.Children.Add(collectionViewProject);
 

@@ -9,11 +9,6 @@ namespace AlveNia.Mobile.Views;
 
 public partial class ProjectDevicesView : ContentPage, ISharedView
 {
-	public ProjectDevicesView()
-	{
-		InitializeComponent();
-    }
-
 	private static DataTemplate CreateDeviceItemTemplate()
 	{
 		return new DataTemplate(() =>

@@ -7,6 +7,7 @@ using AlveNia.Mobile.CostumControls;
 using AlveNia.Mobile.Model;
 using AlveNia.Mobile.Resources.Languages;
 using AlveNia.Mobile.ViewModel;
+using DeviceItem = AlveNia.Mobile.CostumControls.DeviceItem;
 
 namespace AlveNia.Mobile.Views
 {
@@ -124,6 +125,18 @@ namespace AlveNia.Mobile.Views
             scrollViewOrientation.Content = stackLayout2;
             scrollView.Content = scrollViewOrientation;
             Content = scrollView;
+        }
+
+        /// <summary>
+        /// One device of ScheduleViewModel.DeviceStatusViewModel.
+        /// </summary>
+        private object LoadDataTemplate()
+        {
+            var item = new DeviceItem();
+            item.SetBinding(DeviceItem.DeviceItemNameProperty, nameof(DeviceStatusViewModel.DeviceName));
+            item.SetBinding(DeviceItem.BatteryLevelProperty, nameof(DeviceStatusViewModel.BatteryLevel));
+            item.SetBinding(DeviceItem.SignalProperty, nameof(DeviceStatusViewModel.SignalQuality));
+            return item;
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace AlveNia.Mobile.Platforms.Android
         public event EventHandler<StatusReport> OnDeviceStatusReceived;
         public StatusReport StatusReport { get; private set; }
 
-        public event EventHandler<bool> OnServiceConnectionChanged;
+        public event EventHandler<bool?> OnServiceConnectionChanged;
 
         public NotificationService(ISettings appSettings, IAuthenticationService authenticationService)
         {
@@ -132,6 +132,14 @@ namespace AlveNia.Mobile.Platforms.Android
             }
 
             return _hubConnection.State == HubConnectionState.Connected;
+        }
+
+        public async Task Disconnect()
+        {
+            if (_hubConnection != null)
+            {
+                await _hubConnection.DisposeAsync();
+            }
         }
 
         /// <summary>
