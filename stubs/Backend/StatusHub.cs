@@ -7,6 +7,17 @@ public class StatusHub(Store store) : Hub
 {
     public static string Group(string? accountId, string routerId) => $"{accountId}:{routerId}";
 
+    /// <summary>
+    /// The app names its modem in the App-RouterId header and gets its status on connecting.
+    /// </summary>
+    public override async Task OnConnectedAsync()
+    {
+        if (Context.GetHttpContext()?.Request.Headers["App-RouterId"].ToString() is { Length: > 0 } routerId)
+        {
+            await SendStatusReport(routerId);
+        }
+    }
+
     public async Task SendStatusReport(string routerId)
     {
         var accountId = Context.User?.Identity?.Name;

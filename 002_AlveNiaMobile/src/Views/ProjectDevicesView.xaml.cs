@@ -35,7 +35,11 @@ namespace AlveNia.Mobile.Views {
         /// </summary>
         protected override void OnAppearing () {
             base.OnAppearing ();
-            BindingContext ??= _appViewModel.ServiceProvider.GetRequiredService<ProjectDevicesViewModel> ();
+            if (BindingContext is null) {
+                var viewModel = _appViewModel.ServiceProvider.GetRequiredService<ProjectDevicesViewModel> ();
+                BindingContext = viewModel;
+                viewModel.ConnectNotificationServiceCommand.Execute (null);
+            }
         }
 
         public void DestroyBindings () {

@@ -1,0 +1,59 @@
+using System.Diagnostics;
+using System.Text.RegularExpressions;
+
+namespace AlveNia.Tests;
+
+/// <summary>
+/// Runs the backend stand-in (stubs/Backend) on its own port for the tests, and reads the PINs that
+/// it prints as the SMS gateway.
+/// </summary>
+public sealed class BackendFixture : IDisposable
+{
+    public const string Url = "https://localhost:5453/";
+
+    private readonly Process _process;
+    private readonly List<string> _lines = [];
+    private readonly TaskCompletionSource _listening = new(TaskCreationOptions.RunContinuationsAsynchronously);
+
+    public BackendFixture()
+    {
+        var output = new DirectoryInfo(AppContext.BaseDirectory); // tests/AlveNia.Tests/bin/<configuration>/net10.0/
+        var backend = Path.Combine(output.Parent!.Parent!.Parent!.Parent!.Parent!.FullName,
+            "stubs", "Backend", "bin", output.Parent.Name, "net10.0", "Backend.dll");
+        _process = Process.Start(new ProcessStartInfo("dotnet", [backend, "--urls", Url.TrimEnd('/')])
+        {
+            RedirectStandardOutput = true,
+            WorkingDirectory = Path.GetDirectoryName(backend)
+        })!;
+        _process.OutputDataReceived += (_, e) =>
+        {
+            if (e.Data is null) return;
+            lock (_lines) _lines.Add(e.Data);
+            if (e.Data.StartsWith("Backend listening on")) _listening.TrySetResult();
+        };
+        _process.BeginOutputReadLine();
+        if (!_listening.Task.Wait(TimeSpan.FromSeconds(60)))
+        {
+            throw new InvalidOperationException("the backend stand-in did not start");
+        }
+        Environment.SetEnvironmentVariable("API_SERVER_URL", Url);
+    }
+
+    /// <summary>
+    /// The PIN most recently sent to this phone.
+    /// </summary>
+    public string LastPin(string phone)
+    {
+        lock (_lines)
+        {
+            return _lines.Select(line => Regex.Match(line, $@"^\[SMS\] to {Regex.Escape(phone)}: PIN (\d+)$"))
+                .Last(match => match.Success).Groups[1].Value;
+        }
+    }
+
+    public void Dispose()
+    {
+        _process.Kill(true);
+        _process.Dispose();
+    }
+}
