@@ -119,6 +119,7 @@ public sealed class Phone : IDisposable
     {
         var screen = new Screen(this);
         var (name, value) = Split(rest);
+        if (rest.Length > 1 && rest[0] == '"' && rest[^1] == '"') rest = rest[1..^1];
         if (_alerts.Count > 0 && verb is "tap" or "type" or "pick" or "check" or "back" or "scan")
             return "an alert is open: answer it first";
         switch (verb)

@@ -9,7 +9,7 @@ namespace AlveNia.Tests;
 /// </summary>
 public sealed class BackendFixture : IDisposable
 {
-    public const string Url = "https://localhost:5453/";
+    public string Url { get; } = $"https://localhost:{FreePort()}/";
 
     private readonly Process _process;
     private readonly List<string> _lines = [];
@@ -37,6 +37,13 @@ public sealed class BackendFixture : IDisposable
             throw new InvalidOperationException("the backend stand-in did not start");
         }
         Environment.SetEnvironmentVariable("API_SERVER_URL", Url);
+    }
+
+    private static int FreePort()
+    {
+        using var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        return ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
     }
 
     /// <summary>
