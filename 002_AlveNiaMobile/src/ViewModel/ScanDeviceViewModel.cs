@@ -148,7 +148,7 @@ public partial class ScanDeviceViewModel : PageViewModel
             if (AppViewModel.PreviousView == "CreateProjectInvite")
             {
                 prms.Add("ModemRef", ModemRef);
-                await AppViewModel.OpenViewAsync(ProjectSettingsViewModel.ViewName);
+                await _shellService.GoToAsync(ProjectSettingsViewModel.ViewName, prms);
             }
             else
             {
