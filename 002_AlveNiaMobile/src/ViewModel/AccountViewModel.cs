@@ -50,6 +50,7 @@ namespace AlveNia.Mobile.ViewModel
 
         internal virtual async Task OnAppearingAsync()
         {
+            InitializeSystemLanguage();
             // AccountId must be at least five characters long, or Remove throws; after Reset it is
             // empty. Only the first five characters are dropped for display, so "abcde12345" shows
             // as "12345".
