@@ -120,7 +120,7 @@ public sealed class Phone : IDisposable
         var screen = new Screen(this);
         var (name, value) = Split(rest);
         if (rest.Length > 1 && rest[0] == '"' && rest[^1] == '"') rest = rest[1..^1];
-        if (_alerts.Count > 0 && verb is "tap" or "type" or "pick" or "check" or "back" or "scan")
+        if (_alerts.Count > 0 && verb is "tap" or "type" or "pick" or "pull" or "check" or "back" or "scan")
             return "an alert is open: answer it first";
         switch (verb)
         {
@@ -153,9 +153,15 @@ public sealed class Phone : IDisposable
                 var (box, checkNote) = screen.Find(rest, e => e is CheckBox or Switch);
                 return box == null ? checkNote : Act(box, rest, ActionOf(box)!) ?? checkNote;
             case "type":
-                var (field, typeNote) = screen.Find(name, e => e is InputView);
+                var (field, typeNote) = screen.Find(name, e => e is InputView or TimePicker);
+                if (field is TimePicker clock)
+                    return TimeSpan.TryParseExact(value, [@"h\:mm", @"hh\:mm"], null, out var time) ? Act(clock, name, () => clock.Time = time) ?? typeNote : $"\"{value}\" is no time (hh:mm)";
                 return field is not InputView input ? typeNote
                     : Act(input, name, () => input.Text = input.MaxLength >= 0 && value.Length > input.MaxLength ? value[..input.MaxLength] : value) ?? typeNote;
+            case "pull":
+                // A pull-to-refresh gesture: the RefreshView runs its command.
+                var (pulled, pullNote) = screen.Find(rest, e => e is RefreshView);
+                return pulled is not RefreshView refresh ? pullNote : Act(refresh, rest, () => refresh.IsRefreshing = true) ?? pullNote;
             case "pick":
                 var (list, pickNote) = screen.Find(name, e => e is Picker);
                 if (list is not Picker picker) return pickNote;
@@ -163,7 +169,7 @@ public sealed class Phone : IDisposable
                 if (index < 0) index = picker.Items.ToList().FindIndex(i => i.Contains(value, StringComparison.OrdinalIgnoreCase));
                 return index < 0 ? $"\"{name}\" has no item \"{value}\"" : Act(picker, name, () => picker.SelectedIndex = index) ?? pickNote;
         }
-        return $"unknown command \"{verb}\" (show, tap, type, pick, check, back, scan, answer, offline, online, wait, quit)";
+        return $"unknown command \"{verb}\" (show, tap, type, pick, pull, check, back, scan, answer, offline, online, wait, quit)";
     }
 
     /// <summary>The navigation bar's back arrow, as Android's shell toolbar does it: the page's BackButtonBehavior command, else a pop.</summary>
