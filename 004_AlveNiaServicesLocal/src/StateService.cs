@@ -257,7 +257,7 @@ public class StateService(
     {
         var client = _httpClientFactory.CreateClient("client");
         var jsonContent = new StringContent(JsonSerializer.Serialize(historyFilter), System.Text.Encoding.UTF8, "application/json");
-        var response = await client.PostAsync($"api/status/history?accountId={accountId}&routerId={routerId}", jsonContent);
+        var response = await client.PostAsync($"api/status/history?accountId={Uri.EscapeDataString(accountId)}&routerId={routerId}", jsonContent);
         if (response.IsSuccessStatusCode)
         {
             var content = await response.Content.ReadAsStringAsync();

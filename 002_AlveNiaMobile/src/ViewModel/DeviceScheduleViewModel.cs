@@ -93,7 +93,8 @@ public partial class DeviceScheduleViewModel : PageViewModel
         AppViewModel.CurrentView = HistoryViewModel.ViewName;
         await _shellService.GoToAsync(HistoryViewModel.ViewName, new Dictionary<string, object>
         {
-            { "AccountId", Project.AccountId },
+            // Shell URL-decodes the strings it hands to [QueryProperty]: a '+' would become a space.
+            { "AccountId", Uri.EscapeDataString(Project.AccountId) },
             { "ProjectId", Project.Id.ToString() },
             { "DeviceIDs", new List<ulong> { Device.Id } }
         });

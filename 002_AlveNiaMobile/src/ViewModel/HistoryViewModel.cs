@@ -16,6 +16,7 @@ namespace AlveNia.Mobile.ViewModel
         #region Services
         private readonly IStateService _stateService;
         private readonly IShellService _shellService;
+        private readonly ApplicationService _appViewModel;
         public static string ViewName { get; set; }
         #endregion
 
@@ -50,10 +51,11 @@ namespace AlveNia.Mobile.ViewModel
 
         private int _page = 0;
         private int _step = 30;
-        public HistoryViewModel(IStateService stateService, IShellService shellService)
+        public HistoryViewModel(IStateService stateService, IShellService shellService, ApplicationService appViewModel)
         {
             _stateService = stateService;
             _shellService = shellService;
+            _appViewModel = appViewModel;
             Isloading = true;
             Data = new ObservableCollection<HistoryStatus>();
         }
@@ -61,12 +63,13 @@ namespace AlveNia.Mobile.ViewModel
         {
             try
             {
+                Project ??= await _stateService.GetProject(AccountId, Guid.Parse(ProjectId));
                 var filter = new HistoryFilter
                 {
                     ProjectId = DeviceIDs?.Count == 1 ? null : ProjectId,
                     DeviceIDs = DeviceIDs,
                     Page = _page,
-                    Row = 50
+                    Row = _step
                 };
 
                 var p = await _stateService.GetHistoryStatusAsync(AccountId, (long)Project.ModemId, filter);
@@ -122,7 +125,7 @@ namespace AlveNia.Mobile.ViewModel
                     _page--;
                     return;
                 }
-                AddNewEvents(newData);
+                AddNewEvents(new(newData.Reverse()));
                 LoadCounter++;
             }
             catch (Exception ex)
@@ -167,7 +170,7 @@ namespace AlveNia.Mobile.ViewModel
                     Row = _step
                 };
                 Data.Clear(); // Clear current data before fetching new data
-                Data = await _stateService.GetHistoryStatusAsync(AccountId, (long)Project?.ModemId, filter);
+                Data = new((await _stateService.GetHistoryStatusAsync(AccountId, (long)Project?.ModemId, filter)).Reverse());
                 LoadCounter = 0;
                 
             }
@@ -184,7 +187,8 @@ namespace AlveNia.Mobile.ViewModel
         [RelayCommand]
         public async Task GoBack()
         {
-            if (DeviceIDs.Count == 1)
+            // Both openers set PreviousView; a one-device project would pass a single device id as well.
+            if (_appViewModel.PreviousView == DeviceScheduleViewModel.ViewName)
             {
                 var homeParams = new Dictionary<string, object>
                 {

@@ -91,7 +91,7 @@ public partial class ProjectDevicesViewModel : PageViewModel
         AppViewModel.CurrentView = HistoryViewModel.ViewName;
         await _shellService.GoToAsync(HistoryViewModel.ViewName, new Dictionary<string, object>
         {
-            { "AccountId", Project.AccountId },
+            { "AccountId", Uri.EscapeDataString(Project.AccountId) },
             { "ProjectId", Project.Id.ToString() },
             { "DeviceIDs", Project.Devices.Select(device => device.Id).ToList() }
         });
