@@ -75,7 +75,7 @@ namespace AlveNia.Mobile.ViewModel
 
                         ShowDataLoading = false;
                         ShowLoadingCanceled = false;
-                        ShowCancelButton = false;
+                        ShowCancelButton = true;
                         ShowInternetAccessFailure = false;
                         break;
                     case PageStatus.LoadedData:
