@@ -305,12 +305,13 @@ namespace AlveNia.Mobile.ViewModel
 
         /// <summary>
         /// Works on AppViewModel.HomeView, which need not be this instance. The list is cleared
-        /// first because LoadProjects appends.
+        /// first because LoadProjects appends, and a new token source is used because the last one
+        /// may have been cancelled.
         /// </summary>
         public async Task RefreshProjectsAsync()
         {
             AppViewModel.HomeView.Projects.Clear();
-            LoadingStatus = await AppViewModel.HomeView.LoadProjects(_cancellationTokenSource);
+            LoadingStatus = await AppViewModel.HomeView.LoadProjects(new CancellationTokenSource());
         }
 
         private async Task HandleExceptionAsync(Exception ex)

@@ -28,13 +28,9 @@ namespace AlveNia.Mobile.Views
             await ViewModel.OnNavigatedTo(new CancellationTokenSource());
         }
 
-        /// <summary>
-        /// A new token source, because the previous one may have been cancelled.
-        /// </summary>
         private async void Reload_Button_Clicked(object sender, EventArgs e)
         {
-            ViewModel.Projects.Clear();
-            await ViewModel.OnNavigatedTo(new CancellationTokenSource());
+            await ViewModel.RefreshProjectsAsync();
         }
 
         private void Cancel_Button_Clicked(object sender, EventArgs e)
