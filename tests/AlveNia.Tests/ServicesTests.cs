@@ -84,5 +84,6 @@ public class ServicesTests(BackendFixture backend)
         Assert.True(report.Connected);
         Assert.Equal([20000003UL, 30000004UL], report.DevicesStatus.Select(s => s.DeviceId).Order());
         await notifications.Disconnect();
+        await state.DeleteProject(phone, project.Id);
     }
 }
