@@ -34,6 +34,7 @@ public static class PhonePlatform
         Set(typeof(Connectivity), "SetCurrent", _network = new Network());
         Set(typeof(AppInfo), "SetCurrent", new PhoneAppInfo());
         Set(typeof(DeviceDisplay), "SetCurrent", new PhoneDisplay());
+        DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new FontSizes());
     }
 
     /// <summary>The network; a change raises Connectivity.ConnectivityChanged on the UI thread.</summary>
@@ -122,6 +123,17 @@ public static class PhonePlatform
         public bool KeepScreenOn { get; set; }
         public DisplayInfo MainDisplayInfo { get; } = new(1080, 2400, 2.75, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60);
         public event EventHandler<DisplayInfoChangedEventArgs>? MainDisplayInfoChanged { add { } remove { } }
+    }
+
+    // Android's sizes of FontSize="Small", "Medium", ... in XAML.
+    sealed class FontSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+    {
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro => 10, NamedSize.Small => 14, NamedSize.Medium => 17, NamedSize.Large => 22,
+            NamedSize.Body => 16, NamedSize.Caption => 12, NamedSize.Header => 96, NamedSize.Title => 24, NamedSize.Subtitle => 16,
+            _ => 14
+        };
     }
 }
 
