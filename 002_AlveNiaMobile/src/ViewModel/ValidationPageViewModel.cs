@@ -165,10 +165,11 @@ namespace AlveNia.Mobile.ViewModel
 
 
                             // The invitation step receives the phone number under the key
-                            // "AccountId".
+                            // "AccountId", escaped: Shell URL-decodes string query properties,
+                            // which would turn a leading '+' into a space.
                             var navdict = new Dictionary<string, object>
                                 {
-                                    { "AccountId", subscription.PhoneNumber }
+                                    { "AccountId", Uri.EscapeDataString(subscription.PhoneNumber) }
                                 };
 
                             await _shellService.GoToAsync("CreateProjectInvite", navdict);
