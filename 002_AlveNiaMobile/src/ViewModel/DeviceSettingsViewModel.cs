@@ -192,7 +192,8 @@ public partial class DeviceSettingsViewModel : PageViewModel
             return;
         }
 
-        if (Device.IsNew)
+        // A device stays new until the project is saved, and may already have been added.
+        if (Device.IsNew && !Project.Devices.Contains(Device))
         {
             Project.AddCreatedDevice(Device);
             Project.CurrentDevice = Device;
