@@ -9,7 +9,7 @@ using static AlveNia.Tests.AccountJobsTests;
 namespace AlveNia.Tests;
 
 [Collection(BackendCollection.Name)]
-public class OnboardingJobsTests(BackendFixture backend)
+public class OnboardingJobsTests(BackendFixture backend) : IClassFixture<BackendFixture>
 {
     [Fact]
     public void After_a_sign_up_a_restart_goes_straight_home_signed_in()
@@ -142,7 +142,7 @@ public class OnboardingJobsTests(BackendFixture backend)
 }
 
 [Collection(BackendCollection.Name)]
-public class AccountJobsTests(BackendFixture backend)
+public class AccountJobsTests(BackendFixture backend) : IClassFixture<BackendFixture>
 {
     internal static ApplicationService App(Phone phone) => phone.MauiApp.Services.GetRequiredService<ApplicationService>();
 

@@ -6,8 +6,11 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace AlveNia.Tests;
 
+/// <summary>
+/// The tests that run the app or the backend stand-in; each class gets a backend of its own.
+/// </summary>
 [CollectionDefinition(Name)]
-public class BackendCollection : ICollectionFixture<BackendFixture>
+public class BackendCollection
 {
     public const string Name = "backend";
 

@@ -9,7 +9,12 @@ namespace AlveNia.Tests;
 /// </summary>
 public sealed class BackendFixture : IDisposable
 {
-    public string Url { get; } = $"https://localhost:{FreePort()}/";
+    /// <summary>
+    /// One port for the whole run: the app keeps its server address for the life of the process.
+    /// </summary>
+    private static readonly int Port = FreePort();
+
+    public string Url { get; } = $"https://localhost:{Port}/";
 
     private readonly Process _process;
     private readonly List<string> _lines = [];

@@ -12,7 +12,7 @@ namespace AlveNia.Tests;
 /// The app's own services, as MauiProgram builds them, against the backend stand-in.
 /// </summary>
 [Collection(BackendCollection.Name)]
-public class ServicesTests(BackendFixture backend)
+public class ServicesTests(BackendFixture backend) : IClassFixture<BackendFixture>
 {
     private static IServiceProvider AppServices()
     {
