@@ -56,11 +56,20 @@ public sealed class BackendFixture : IDisposable
     /// </summary>
     public string LastPin(string phone)
     {
-        lock (_lines)
+        // The server prints the line before it answers, but the line is read here on another
+        // thread: wait until the output has been quiet for a moment.
+        var (count, quietSince) = (-1, Environment.TickCount64);
+        for (var end = Environment.TickCount64 + 10000; Environment.TickCount64 < end; Thread.Sleep(50))
         {
-            return _lines.Select(line => Regex.Match(line, $@"^\[SMS\] to {Regex.Escape(phone)}: PIN (\d+)$"))
-                .Last(match => match.Success).Groups[1].Value;
+            lock (_lines)
+            {
+                var pins = _lines.Select(line => Regex.Match(line, $@"^\[SMS\] to {Regex.Escape(phone)}: PIN (\d+)$"))
+                    .Where(match => match.Success).ToList();
+                if (_lines.Count != count) (count, quietSince) = (_lines.Count, Environment.TickCount64);
+                else if (pins.Count > 0 && Environment.TickCount64 - quietSince >= 300) return pins[^1].Groups[1].Value;
+            }
         }
+        throw new InvalidOperationException($"no PIN was sent to {phone}");
     }
 
     public void Dispose()
