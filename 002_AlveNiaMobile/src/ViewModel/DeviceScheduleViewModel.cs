@@ -89,15 +89,7 @@ public partial class DeviceScheduleViewModel : PageViewModel
     [RelayCommand]
     private async Task History()
     {
-        AppViewModel.PreviousView = ViewName;
-        AppViewModel.CurrentView = HistoryViewModel.ViewName;
-        await _shellService.GoToAsync(HistoryViewModel.ViewName, new Dictionary<string, object>
-        {
-            // Shell URL-decodes the strings it hands to [QueryProperty]: a '+' would become a space.
-            { "AccountId", Uri.EscapeDataString(Project.AccountId) },
-            { "ProjectId", Project.Id.ToString() },
-            { "DeviceIDs", new List<ulong> { Device.Id } }
-        });
+        await ProjectDevicesViewModel.OpenHistoryAsync(AppViewModel, ViewName, Project, [Device.Id]);
     }
 
     [RelayCommand]

@@ -13,7 +13,6 @@ namespace AlveNia.Mobile.ViewModel;
 /// </summary>
 public partial class ProjectDevicesViewModel : PageViewModel
 {
-    private readonly IShellService _shellService;
     private readonly INotificationService _notificationService;
     private readonly IDispatcher? _dispatcher;
     private readonly IDispatcherTimer? _clock;
@@ -24,7 +23,6 @@ public partial class ProjectDevicesViewModel : PageViewModel
 
     public ProjectDevicesViewModel(ApplicationService appViewModel) : base(appViewModel)
     {
-        _shellService = appViewModel.ShellService;
         _notificationService = appViewModel.NotificationService;
         Project = appViewModel.CurrentProject!;
         DevicesList = new(Project.Devices.Select(device => new DeviceItemViewModel(appViewModel, device)));
@@ -87,13 +85,22 @@ public partial class ProjectDevicesViewModel : PageViewModel
     [RelayCommand]
     private async Task History()
     {
-        AppViewModel.PreviousView = ViewName;
-        AppViewModel.CurrentView = HistoryViewModel.ViewName;
-        await _shellService.GoToAsync(HistoryViewModel.ViewName, new Dictionary<string, object>
+        await OpenHistoryAsync(AppViewModel, ViewName, Project, Project.Devices.Select(device => device.Id).ToList());
+    }
+
+    /// <summary>
+    /// Opens the history of these devices of the project; going back returns to the page named.
+    /// </summary>
+    internal static async Task OpenHistoryAsync(ApplicationService appViewModel, string fromView, ProjectViewModel project, List<ulong> deviceIds)
+    {
+        appViewModel.PreviousView = fromView;
+        appViewModel.CurrentView = HistoryViewModel.ViewName;
+        await appViewModel.ShellService.GoToAsync(HistoryViewModel.ViewName, new Dictionary<string, object>
         {
-            { "AccountId", Uri.EscapeDataString(Project.AccountId) },
-            { "ProjectId", Project.Id.ToString() },
-            { "DeviceIDs", Project.Devices.Select(device => device.Id).ToList() }
+            // Shell URL-decodes the strings it hands to [QueryProperty]: a '+' would become a space.
+            { "AccountId", Uri.EscapeDataString(project.AccountId) },
+            { "ProjectId", project.Id.ToString() },
+            { "DeviceIDs", deviceIds }
         });
     }
 
