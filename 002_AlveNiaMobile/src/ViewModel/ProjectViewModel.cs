@@ -172,7 +172,6 @@ public partial class ProjectViewModel : EntityViewModel, IDisposable
             Location = Location,
             Planting = Planting,
             ModemId = ModemId,
-            Modem = ModemId is { } modemId ? new Modem { ModemId = modemId, ModemReference = (long)modemId } : null,
             IsStandBy = IsStandBy,
             StandByStart = StandByStart,
             StandByDuration = StandByDuration,
