@@ -101,9 +101,9 @@ public class ProjectJobsTests(BackendFixture backend) : IClassFixture<BackendFix
         var app = phone.MauiApp.Services.GetRequiredService<ApplicationService>();
         // The server refuses another account's projects.
         PhonePlatform.Ui.Invoke(() => { app.AccountId = "+330000000"; _ = app.HomeView.RefreshProjectsAsync(); });
-        Assert.Contains("Your projects could not be loaded.", phone.Run("show"));
+        Assert.Contains("Your projects could not be loaded.", Loaded(phone, "show"));
         app.AccountId = _account;
-        Assert.Contains("Button \"Add project\"", phone.Run("tap Reload"));
+        Assert.Contains("Button \"Add project\"", Loaded(phone, "tap Reload"));
 
         // The stand-in answers at once, so the 5 s mark is set by hand while the load runs; Cancel (the button's
         // CancelOperation) is called before an answer can arrive and shows once this UI work is done.
@@ -116,8 +116,8 @@ public class ProjectJobsTests(BackendFixture backend) : IClassFixture<BackendFix
         });
         Assert.Contains("Label \"Loading...\"", slow);
         Assert.Contains("Button \"Cancel\"", slow);
-        Assert.Contains("Loading was canceled.", phone.Run("show"));
-        Assert.Contains("Button \"Add project\"", phone.Run("tap Reload"));
+        Assert.Contains("Loading was canceled.", Loaded(phone, "show"));
+        Assert.Contains("Button \"Add project\"", Loaded(phone, "tap Reload"));
     }
 
     [Fact]
