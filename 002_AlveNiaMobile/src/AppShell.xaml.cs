@@ -14,7 +14,6 @@ namespace AlveNia.Mobile
             // Right to left for Arabic: the shell's pages inherit the direction of the chosen language.
             SetBinding(FlowDirectionProperty, new Binding(nameof(ChangeDirection.FlowDirection), source: ChangeDirection.Instance));
 
-            Routing.RegisterRoute("LanguagePage", typeof(LanguagePage));
             Routing.RegisterRoute("WelcomePage", typeof(WelcomePage));
             Routing.RegisterRoute("RegisterPage", typeof(RegisterPage));
             Routing.RegisterRoute("ConnectionPage", typeof(ConnectionPage));

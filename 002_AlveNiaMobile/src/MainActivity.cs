@@ -63,6 +63,6 @@ public class MainActivity : MauiAppCompatActivity
         {
             data[key] = extras.GetString(key);
         }
-        NotificationService.PushNotificationData(data);
+        AlveNia.Mobile.NotificationService.PushNotificationData(data);
     }
 }

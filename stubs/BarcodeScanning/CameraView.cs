@@ -10,13 +10,6 @@ public static class AppBuilderExtensions
     public static MauiAppBuilder UseBarcodeScanning(this MauiAppBuilder builder) => builder;
 }
 
-public class OnDetectionFinishedEventArg : EventArgs
-{
-    public OnDetectionFinishedEventArg(string code) => Code = code;
-
-    public string Code { get; }
-}
-
 public class CameraView : View
 {
     public static readonly BindableProperty CameraEnabledProperty =
@@ -37,13 +30,10 @@ public class CameraView : View
         set => SetValue(OnDetectionFinishedCommandProperty, value);
     }
 
-    public event EventHandler<OnDetectionFinishedEventArg>? OnDetectionFinished;
-
     /// <summary>Reports a detected code, with the code as the command's parameter. A disabled camera sees nothing: returns false.</summary>
     public bool Detect(string code)
     {
         if (!CameraEnabled) return false;
-        OnDetectionFinished?.Invoke(this, new OnDetectionFinishedEventArg(code));
         if (OnDetectionFinishedCommand?.CanExecute(code) == true)
             OnDetectionFinishedCommand.Execute(code);
         return true;

@@ -120,7 +120,7 @@ public sealed class Phone : IDisposable
         var screen = new Screen(this);
         var (name, value) = Split(rest);
         if (rest.Length > 1 && rest[0] == '"' && rest[^1] == '"') rest = rest[1..^1];
-        if (_alerts.Count > 0 && verb is "tap" or "type" or "pick" or "pull" or "check" or "back" or "scan")
+        if (_alerts.Count > 0 && verb is "tap" or "type" or "pick" or "pull" or "swipe" or "check" or "back" or "scan")
             return "an alert is open: answer it first";
         switch (verb)
         {
@@ -162,6 +162,12 @@ public sealed class Phone : IDisposable
                 // A pull-to-refresh gesture: the RefreshView runs its command.
                 var (pulled, pullNote) = screen.Find(rest, e => e is RefreshView);
                 return pulled is not RefreshView refresh ? pullNote : Act(refresh, rest, () => refresh.IsRefreshing = true) ?? pullNote;
+            case "swipe":
+                // A finger's swipe moves a CarouselView to its next slide (past the last only when it loops).
+                var (slides, swipeNote) = screen.Find(rest, e => e is CarouselView);
+                if (slides is not CarouselView carousel) return swipeNote;
+                var count = carousel.ItemsSource?.Cast<object>().Count() ?? 0;
+                return Act(carousel, rest, () => carousel.Position = carousel.Loop ? (carousel.Position + 1) % Math.Max(count, 1) : Math.Min(carousel.Position + 1, count - 1)) ?? swipeNote;
             case "pick":
                 var (list, pickNote) = screen.Find(name, e => e is Picker);
                 if (list is not Picker picker) return pickNote;
@@ -169,7 +175,7 @@ public sealed class Phone : IDisposable
                 if (index < 0) index = picker.Items.ToList().FindIndex(i => i.Contains(value, StringComparison.OrdinalIgnoreCase));
                 return index < 0 ? $"\"{name}\" has no item \"{value}\"" : Act(picker, name, () => picker.SelectedIndex = index) ?? pickNote;
         }
-        return $"unknown command \"{verb}\" (show, tap, type, pick, pull, check, back, scan, answer, offline, online, wait, quit)";
+        return $"unknown command \"{verb}\" (show, tap, type, pick, pull, swipe, check, back, scan, answer, offline, online, wait, quit)";
     }
 
     /// <summary>The navigation bar's back arrow, as Android's shell toolbar does it: the page's BackButtonBehavior command, else a pop.</summary>

@@ -2,6 +2,7 @@
 // and finds the element a command names among those drawn.
 using System.Runtime.CompilerServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using BarcodeScanning;
 using Microsoft.Maui.Controls;
 using PopupView = CommunityToolkit.Maui.Views.Popup;
@@ -39,18 +40,23 @@ sealed class Screen
 
     public override string ToString() => _text.ToString().TrimEnd();
 
-    /// <summary>The drawn element (of the top popup if one is open) of the kind asked, by x:Name or AutomationId, else exact text,
-    /// else text containing the query; else (near) one of the kind beside such a text, as a CheckBox beside its Label.</summary>
+    /// <summary>The drawn element (of the top popup if one is open) of the kind asked, by x:Name or AutomationId, else type name,
+    /// else exact text, else text containing the query; else (near) one of the kind beside such a text, as a CheckBox beside
+    /// its Label. A trailing #N takes the N-th of several matches.</summary>
     public (Element? Element, string? Note) Find(string query, Func<Element, bool> kind, bool near = true)
     {
+        var nth = Regex.Match(query, @"^(.*)#(\d+)$");
+        if (nth.Success) query = nth.Groups[1].Value;
         var found = Match(_spots.Where(s => kind(s.Element)).ToList(), query);
         if (found.Count == 0 && near)
             found = Match(_spots, query).Select(s => Near(s.Element, kind)).OfType<Spot>().Distinct().ToList();
+        var index = nth.Success ? int.Parse(nth.Groups[2].Value) : 1;
         return found.Count switch
         {
             0 => (null, $"nothing to {(near ? "use" : "tap")} matches \"{query}\""),
+            _ when index < 1 || index > found.Count => (null, $"{found.Count} matches for \"{query}\": there is no #{index}"),
             1 => (found[0].Element, null),
-            _ => (found[0].Element, $"{found.Count} matches for \"{query}\": took the first"),
+            _ => (found[index - 1].Element, nth.Success ? null : $"{found.Count} matches for \"{query}\": took the first (#N takes the N-th)"),
         };
     }
 
@@ -58,6 +64,7 @@ sealed class Screen
     {
         if (query == "") return spots;
         var found = spots.Where(s => s.Name == query).ToList();
+        if (found.Count == 0) found = spots.Where(s => s.Element.GetType().Name == query).ToList();
         if (found.Count == 0) found = spots.Where(s => s.Text?.Trim() == query).ToList();
         if (found.Count == 0) found = spots.Where(s => s.Text?.Contains(query, StringComparison.OrdinalIgnoreCase) == true).ToList();
         if (found.Count == 0) found = spots.Where(s => s.Element is Button { CommandParameter: string p } && p == query).ToList();
@@ -93,7 +100,7 @@ sealed class Screen
         var (what, text) = Describe(e);
         var name = e.StyleId ?? e.AutomationId;
         var tappable = e is View v && v.GestureRecognizers.Any(g => g is TapGestureRecognizer);
-        var plain = e.GetType().Namespace == "Microsoft.Maui.Controls" && e is Layout or ContentView or Border or ScrollView or RefreshView or ContentPresenter or SwipeView or SwipeItemView;
+        var plain = e.GetType().Namespace == "Microsoft.Maui.Controls" && e is Layout or ContentView or Border or ScrollView or ContentPresenter or SwipeView or SwipeItemView;
         if (what != null || name != null || tappable || !plain)
         {
             var line = new StringBuilder(e.GetType().Name);

@@ -52,8 +52,9 @@ public class OnboardingJobsTests(BackendFixture backend) : IClassFixture<Backend
     {
         using var phone = TestPhone.Start();
 
-        phone.Run("tap English");
-        Assert.Equal(3, Vm<WelcomePageViewModel>(phone).Slides.Count);
+        Assert.Contains("(slide 1 of 3)", phone.Run("tap English"));
+        Assert.Contains("(slide 2 of 3)", phone.Run("swipe"));
+        Assert.Contains("(slide 3 of 3)", phone.Run("swipe"));
         phone.Run("tap \"Sign up\"");
         phone.Page<RegisterPage>();
         phone.Run("tap <-");
@@ -276,7 +277,7 @@ public class AccountJobsTests(BackendFixture backend) : IClassFixture<BackendFix
     }
 
     [Fact]
-    public void The_account_page_shows_the_subscriber_and_the_app_version()
+    public void The_account_page_shows_the_subscriber_and_the_app_version_and_its_arrow_returns_home()
     {
         using var phone = TestPhone.Start();
 
@@ -285,6 +286,8 @@ public class AccountJobsTests(BackendFixture backend) : IClassFixture<BackendFix
         var screen = phone.Show();
         Assert.Contains($"Label \"Grace\nHopper\"\n  Label \"GB\"\n  Label \"{number[5..]}\"\n  Label \"{PhonePlatform.Ui.Invoke(() => AppInfo.Version)}\"", screen);
         Assert.Contains("Picker #languagePicker \"English\" title \"Language\" {English | العربية | Français}", screen);
+        phone.Run("tap <-");
+        phone.Page<HomePage>();
     }
 
     [Fact]

@@ -44,7 +44,7 @@ public class DeviceJobsTests(BackendFixture backend) : IDisposable, IClassFixtur
         var first = Until(phone, vm => vm.Project.State.IsConnected);
         foreach (var command in new[] { "tap <-", "tap Add project", "type projectName Second", "type size 5", "tap Add project", "wait 1", "tap <-" })
             phone.Run(command);
-        // The Devices button of the second item: the phone stand-in taps only the first of equal buttons.
+        // The Devices button of the project named Second, whichever row it has.
         PhonePlatform.Ui.Invoke(() =>
         {
             var home = (HomePageViewModel)phone.Page<HomePage>().BindingContext;
@@ -64,7 +64,7 @@ public class DeviceJobsTests(BackendFixture backend) : IDisposable, IClassFixtur
         AddDevice(phone, "30000003");
         phone.Run("tap Apply");
         var view = Leave(phone);
-        Assert.True(PhonePlatform.Ui.Invoke(() => view.Project.CanSave));
+        Assert.Equal((true, UpdateStatuses.Modified), PhonePlatform.Ui.Invoke(() => (view.Project.CanSave, view.DevicesList.Single().Device.State.UpdateStatus)));
 
         phone.Run("tap Save");
         Assert.Equal(("VAct 1", "VAct"), Stored(30000003, d => (d.DeviceName, d.DeviceType)));
@@ -128,12 +128,12 @@ public class DeviceJobsTests(BackendFixture backend) : IDisposable, IClassFixtur
     {
         var phone = SavedProject(
             new DeviceSchedule { DeviceId = 30000002, DeviceName = "Pump", DeviceType = "VContact", IsAutomatic = true },
-            new DeviceSchedule { DeviceId = 30000001, DeviceName = "North", DeviceType = "VAct", SleepDuration = 60, UpstreamDeviceId = 30000002, IsFertilizer = true,
+            new DeviceSchedule { DeviceId = 30000001, DeviceName = "North", DeviceType = "VAct", SleepDuration = 60, UpstreamDeviceId = 30000002, IsFertilizer = true, IsAutomatic = true,
                 Schedule = [new Timeslot { StartTime = TimeSpan.FromHours(6), Duration = TimeSpan.FromHours(1), Days = 1, IsFertilizer = true }] });
         var view = Until(phone, vm => vm.DevicesList.Count == 2);
         var north = PhonePlatform.Ui.Invoke(() => view.Project.Devices[1]);
         AddDevice(phone, "30000003");
-        phone.Run("check Used for fertilizer");
+        Assert.Contains("{Pump}", phone.Run("check Used for fertilizer"));
         phone.Run("pick PumpPicker Pump");
         Assert.Contains("Only one device per project can be used for fertilizer.", phone.Run("tap Apply"));
         phone.Run("answer OK");

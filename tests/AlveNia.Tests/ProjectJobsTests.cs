@@ -10,7 +10,7 @@ using Microsoft.Maui.Graphics;
 namespace AlveNia.Tests;
 
 /// <summary>
-/// Issue 8: the project list, adding, editing and deleting a project, and its modem, driven through the screens.
+/// The project list, adding, editing and deleting a project, and its modem, driven through the screens.
 /// </summary>
 [Collection(BackendCollection.Name)]
 public class ProjectJobsTests(BackendFixture backend) : IClassFixture<BackendFixture>
@@ -200,7 +200,7 @@ public class ProjectJobsTests(BackendFixture backend) : IClassFixture<BackendFix
             Save(phone, "Orchard");
             Save(phone, "Bee");
             GoHome(phone);
-            var (first, other) = (Listed(phone, 0).Name, Listed(phone, 1));
+            var (first, other) = (Listed(phone, 0).Name, Listed(phone, 1).Name);
             phone.Run("tap \"Pair modem\"");
             phone.Page<ScanDevice>();
             phone.Run("back");
@@ -221,8 +221,11 @@ public class ProjectJobsTests(BackendFixture backend) : IClassFixture<BackendFix
             Assert.Contains($"Label \"{modems[1]}\"", phone.Run("tap \"Pair modem\""));
             Assert.Equal(modems[1], Stored(phone, first).ModemId);
 
-            // The host taps the first item, so the second one gets the freed modem through its view model.
-            PhonePlatform.Ui.Invoke(() => { other.ModemId = modems[0]; return other.Save(); }).GetAwaiter().GetResult();
+            // The second project takes the freed modem.
+            phone.Run("tap \"Pair modem#2\"");
+            phone.Run($"type modemEntry {modems[0]}");
+            Assert.Contains($"Label \"{modems[0]}\"", phone.Run("tap \"Pair modem\""));
+            Assert.Equal(modems[0], Stored(phone, other).ModemId);
             phone.Run("tap \"Replace modem\"");
             phone.Run($"type modemEntry {modems[0]}");
             Assert.Contains("\"This modem is already assigned to a project.\"", phone.Run("tap \"Pair modem\""));

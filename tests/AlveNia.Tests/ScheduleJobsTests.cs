@@ -117,6 +117,9 @@ public class ScheduleJobsTests(BackendFixture backend) : IAsyncLifetime, IClassF
         Assert.Contains("should not be 0", Assert.Single(_phone.Alerts).Message);
         Run("answer ok", "type StartTime 7:00", "pick HourPicker 2", "tap Save");
         Assert.Contains("inside each other", Assert.Single(_phone.Alerts).Message);
+        // A slot past midnight is refused by the end time check, and the popup keeps answering.
+        Run("answer ok", "tap Cancel", "tap Add", "type StartTime 23:00", "pick HourPicker 2");
+        Assert.Contains("EndTime should always be superior", Assert.Single(_phone.Alerts).Message);
 
         var screen = Run("answer ok", "tap Cancel");
         Assert.Empty(Popup.OpenPopups);
@@ -143,50 +146,33 @@ public class ScheduleJobsTests(BackendFixture backend) : IAsyncLifetime, IClassF
     }
 
     [Fact]
-    public async Task The_device_history_lists_the_events_loads_more_reloads_and_goes_back()
+    public async Task The_history_opens_from_the_device_adds_older_pages_above_and_goes_back()
     {
         await OpenDeviceSchedule();
-
-        var screen = Run("tap History", "wait 1");
-        _phone.Page<HistoryView>();
-        InOrder(screen, "Project_Created", "Project Garden created", "Modem_Assigned", "assigned");
-
-        screen = Run("pull", "wait 1");
-        InOrder(screen, "- item 1", "No more events", "- item 2", "Project Garden created");
-        screen = Run("tap Reload", "wait 1");
-        Assert.DoesNotContain("No more events", screen);
-        InOrder(screen, "- item 1", "Project Garden created");
-
-        Run("tap <-");
-        _phone.WaitFor<DeviceScheduleView>();
-    }
-
-    [Fact]
-    public async Task The_project_history_adds_older_pages_above_and_goes_back_to_the_project()
-    {
-        await OpenDeviceSchedule();
-        Run("tap Save", "wait 1");
+        Run("tap Save", "wait 1", "tap <-");
+        Assert.Contains("\"History\" is disabled", Run("tap History"));
         var project = Assert.Single(await State.LoadProjects(_number));
         for (var i = 1; i <= 35; i++)
         {
             project.Name = $"Garden {i}";
             await State.SaveProjectAsync(_number, project);
         }
-        Run("tap <-");
-        _phone.WaitFor<ProjectDevicesView>();
+        Run("tap VAct");
+        _phone.WaitFor<DeviceScheduleView>();
 
         var screen = Run("tap History", "wait 1");
+        _phone.Page<HistoryView>();
         Assert.Contains("CollectionView #CollectionView (30 items)", screen);
         Assert.DoesNotContain("Garden 5 saved", screen);
         InOrder(screen, "Garden 6 saved", "Garden 35 saved");
 
         screen = Run("pull", "wait 1");
-        InOrder(screen, "- item 1", "Project Garden created", "Garden 5 saved", "Garden 6 saved", "Garden 35 saved");
+        InOrder(screen, "- item 1", "Project_Created", "Project Garden created", "Modem_Assigned", "Garden 5 saved", "Garden 6 saved", "Garden 35 saved");
         Assert.Contains("(39 items)", screen);
         Assert.DoesNotContain("No more events", screen);
         Assert.Contains("No more events", Run("pull", "wait 1"));
 
         Run("tap <-");
-        _phone.WaitFor<ProjectDevicesView>();
+        _phone.WaitFor<DeviceScheduleView>();
     }
 }

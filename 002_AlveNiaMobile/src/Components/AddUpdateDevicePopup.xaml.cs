@@ -148,6 +148,13 @@ public partial class AddUpdateDevicePopup : Popup
         if (EndTime.Time.Value.Minutes % 5 != 0)
             EndTime.Time = new TimeSpan(EndTime.Time.Value.Hours, EndTime.Time.Value.Minutes / 5 * 5, 0);
 
+        if (EndTime.Time < StartTime.Time)
+        {
+            Shell.Current.DisplayAlert("ERROR", "Sorry, the EndTime should always be superior to StartTime .", "ok");
+            EndTime.Time = StartTime.Time;
+            return;
+        }
+
         TimeSpan dur = EndTime.Time.Value - StartTime.Time.Value;
         HourPicker.SelectedItem ??= "0";
         MinutePicker.SelectedItem ??= "0";
@@ -163,12 +170,6 @@ public partial class AddUpdateDevicePopup : Popup
         HourPicker.SelectedItem = dur.Hours.ToString();
         // Minutes are rounded down to a multiple of 5 so the value matches a picker item.
         MinutePicker.SelectedItem = (dur.Minutes / 5 * 5).ToString();
-
-        if (EndTime.Time < StartTime.Time)
-        {
-            Shell.Current.DisplayAlert("ERROR", "Sorry, the EndTime should always be superior to StartTime .", "ok");
-            EndTime.Time = StartTime.Time;
-        }
     }
 
     private void MinutePicker_SelectedIndexChanged(object sender, EventArgs e)

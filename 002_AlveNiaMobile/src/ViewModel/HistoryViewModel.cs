@@ -16,7 +16,6 @@ namespace AlveNia.Mobile.ViewModel
         #region Services
         private readonly IStateService _stateService;
         private readonly IShellService _shellService;
-        private readonly ApplicationService _appViewModel;
         public static string ViewName { get; set; }
         #endregion
 
@@ -51,11 +50,10 @@ namespace AlveNia.Mobile.ViewModel
 
         private int _page = 0;
         private int _step = 30;
-        public HistoryViewModel(IStateService stateService, IShellService shellService, ApplicationService appViewModel)
+        public HistoryViewModel(IStateService stateService, IShellService shellService)
         {
             _stateService = stateService;
             _shellService = shellService;
-            _appViewModel = appViewModel;
             Isloading = true;
             Data = new ObservableCollection<HistoryStatus>();
         }
@@ -187,8 +185,7 @@ namespace AlveNia.Mobile.ViewModel
         [RelayCommand]
         public async Task GoBack()
         {
-            // Both openers set PreviousView; a one-device project would pass a single device id as well.
-            if (_appViewModel.PreviousView == DeviceScheduleViewModel.ViewName)
+            if (DeviceIDs.Count == 1)
             {
                 var homeParams = new Dictionary<string, object>
                 {

@@ -69,7 +69,7 @@ public partial class ProjectViewModel : EntityViewModel, IDisposable
     /// <summary>
     /// The devices another device may be linked to as its pump.
     /// </summary>
-    public IEnumerable<DeviceViewModel> AutomaticPumpList => Devices.Where(device => device.IsAutomatic && device != CurrentDevice);
+    public IEnumerable<DeviceViewModel> AutomaticPumpList => Devices.Where(device => device.IsPump && device.IsAutomatic && device != CurrentDevice);
 
     /// <summary>
     /// A device of this project that AddCreatedDevice adds once its settings are accepted.
