@@ -100,7 +100,7 @@ sealed class Screen
         var (what, text) = Describe(e);
         var name = e.StyleId ?? e.AutomationId;
         var tappable = e is View v && v.GestureRecognizers.Any(g => g is TapGestureRecognizer);
-        var plain = e.GetType().Namespace == "Microsoft.Maui.Controls" && e is Layout or ContentView or Border or ScrollView or ContentPresenter or SwipeView or SwipeItemView;
+        var plain = e.GetType().Namespace == "Microsoft.Maui.Controls" && e is Layout or ContentView or Border or ScrollView or ContentPresenter or SwipeView or SwipeItemView && e is not RefreshView;
         if (what != null || name != null || tappable || !plain)
         {
             var line = new StringBuilder(e.GetType().Name);
