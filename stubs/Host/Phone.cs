@@ -166,7 +166,7 @@ public sealed class Phone : IDisposable
                 // A finger's swipe moves a CarouselView to its next slide (past the last only when it loops).
                 var (slides, swipeNote) = screen.Find(rest, e => e is CarouselView);
                 if (slides is not CarouselView carousel) return swipeNote;
-                var count = carousel.ItemsSource?.Cast<object>().Count() ?? 0;
+                var count = Screen.Count(carousel);
                 return Act(carousel, rest, () => carousel.Position = carousel.Loop ? (carousel.Position + 1) % Math.Max(count, 1) : Math.Min(carousel.Position + 1, count - 1)) ?? swipeNote;
             case "pick":
                 var (list, pickNote) = screen.Find(name, e => e is Picker);

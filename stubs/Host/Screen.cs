@@ -100,7 +100,7 @@ sealed class Screen
         var (what, text) = Describe(e);
         var name = e.StyleId ?? e.AutomationId;
         var tappable = e is View v && v.GestureRecognizers.Any(g => g is TapGestureRecognizer);
-        var plain = e.GetType().Namespace == "Microsoft.Maui.Controls" && e is Layout or ContentView or Border or ScrollView or ContentPresenter or SwipeView or SwipeItemView && e is not RefreshView;
+        var plain = e.GetType().Namespace == "Microsoft.Maui.Controls" && e is (Layout or ContentView or Border or ScrollView or ContentPresenter or SwipeView or SwipeItemView) and not RefreshView;
         if (what != null || name != null || tappable || !plain)
         {
             var line = new StringBuilder(e.GetType().Name);
@@ -166,7 +166,7 @@ sealed class Screen
         _ => "image",
     };
 
-    static int Count(ItemsView items) => items.ItemsSource?.Cast<object>().Count() ?? 0;
+    internal static int Count(ItemsView items) => items.ItemsSource?.Cast<object>().Count() ?? 0;
 
     void Items(ItemsView list, int depth)
     {
