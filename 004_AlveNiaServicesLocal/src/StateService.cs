@@ -111,19 +111,19 @@ public class StateService(
         project.UserId = _authenticationService.CurrentUserId;
 
         ProjectDto dto;
-        Task<HttpResponseMessage> resultTask;
+        Func<Task<HttpResponseMessage>> resultTask;
         if (project.IsNew) // new project
         {
             project.AccountId = accountId; //required during project creation 
             project.ProjectSchedule =
                 new ProjectSchedule { ScheduleVersion = 1 }; // required during project creation 
             dto = project.ToNewProjectDto();
-            resultTask = client.PostAsJsonAsync($"api/accounts/{accountId}/projects", dto);
+            resultTask = () => client.PostAsJsonAsync($"api/accounts/{accountId}/projects", dto);
         }
         else // update existing project
         {
             dto = project.ToUpdatedProjectDto();
-            resultTask = client.PutAsJsonAsync($"api/accounts/{accountId}/projects/{project.Id}", dto);
+            resultTask = () => client.PutAsJsonAsync($"api/accounts/{accountId}/projects/{project.Id}", dto);
         }
 
         dto.ProjectSchedule ??= new ProjectScheduleDto();
@@ -135,7 +135,8 @@ public class StateService(
         }
 
         string error = "unkown";
-        var response = await resultTask;
+        // Sent only now, once the defaults above are in the body.
+        var response = await resultTask();
 
         if (response.IsSuccessStatusCode)
         {

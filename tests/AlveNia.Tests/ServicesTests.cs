@@ -3,6 +3,7 @@ using AlveNia.Core.Model.Accounts.Services;
 using AlveNia.Core.Model.Persistance;
 using AlveNia.Core.Model.Schedule;
 using AlveNia.Mobile;
+using AlveNia.Services.Local;
 using Host;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -85,5 +86,32 @@ public class ServicesTests(BackendFixture backend) : IClassFixture<BackendFixtur
         Assert.Equal([20000003UL, 30000004UL], report.DevicesStatus.Select(s => s.DeviceId).Order());
         await notifications.Disconnect();
         await state.DeleteProject(phone, project.Id);
+    }
+
+    [Fact]
+    public async Task A_saved_project_is_sent_with_empty_lists_for_its_missing_schedules()
+    {
+        var sent = new SentBodies();
+        var state = ActivatorUtilities.CreateInstance<StateService>(AppServices(), sent);
+        var project = new Project { Id = Guid.NewGuid(), Name = "Orchard", ProjectSchedule = new ProjectSchedule { Devices = [new DeviceSchedule { DeviceId = 30000001, Schedule = null }] } };
+
+        Assert.Equal("Refused", (await Assert.ThrowsAsync<Exception>(() => state.SaveProjectAsync("+33600000001", project))).Message);
+        Assert.Contains("\"schedule\":[]", Assert.Single(sent.Bodies));
+    }
+
+    /// <summary>
+    /// Keeps each request's body as it is when the request is sent, and refuses it.
+    /// </summary>
+    private sealed class SentBodies : HttpMessageHandler, IHttpClientFactory
+    {
+        public List<string> Bodies { get; } = [];
+
+        public HttpClient CreateClient(string name) => new(this, false) { BaseAddress = new Uri("https://localhost/") };
+
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Bodies.Add(new StreamReader(request.Content!.ReadAsStream(cancellationToken)).ReadToEnd());
+            return Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.BadRequest) { Content = new StringContent("Refused") });
+        }
     }
 }
