@@ -43,8 +43,6 @@ public class NotificationService : INotificationService
                 //defer connection until authentication service is properly configured.
                 return false;
             }
-            var token = await _authenticationService.GetTokenAsync(); 
-
             if (_hubConnection != null)
             {
                 await _hubConnection.DisposeAsync();
@@ -53,7 +51,7 @@ public class NotificationService : INotificationService
             _hubConnection = new HubConnectionBuilder()
                 .WithUrl(_appSettings.DeviceStatusApiUri, (options) =>
                 {
-                    options.AccessTokenProvider = () => Task.FromResult(token);
+                    options.AccessTokenProvider = () => _authenticationService.GetTokenAsync();
                     options.Headers.Add("App-RouterId", routerId.ToString());
                 })
                 .WithAutomaticReconnect()

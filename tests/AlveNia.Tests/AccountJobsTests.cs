@@ -291,7 +291,7 @@ public class AccountJobsTests(BackendFixture backend) : IClassFixture<BackendFix
     }
 
     [Fact]
-    public void Picking_arabic_returns_home_in_arabic_right_to_left()
+    public void Picking_arabic_returns_home_right_to_left_and_english_is_kept_as_british_english()
     {
         var data = TestPhone.NewDataFolder();
         using var phone = TestPhone.Start(data);
@@ -303,6 +303,12 @@ public class AccountJobsTests(BackendFixture backend) : IClassFixture<BackendFix
         Assert.Contains("\"مشاريعي\"", phone.Show());
         Assert.True(RightToLeft(phone));
         Assert.Contains("ar-SA", File.ReadAllText(Path.Combine(data, "preferences.json")));
+
+        phone.Run("tap الحساب");
+        phone.WaitFor<AccountPage>();
+        phone.Run("pick languagePicker English");
+        phone.WaitFor<HomePage>();
+        Assert.Contains("en-GB", File.ReadAllText(Path.Combine(data, "preferences.json")));
     }
 
     [Fact]

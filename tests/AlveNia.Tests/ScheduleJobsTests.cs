@@ -108,7 +108,7 @@ public class ScheduleJobsTests(BackendFixture backend) : IAsyncLifetime, IClassF
     }
 
     [Fact]
-    public async Task The_timeslot_popup_refuses_a_zero_duration_and_an_overlap()
+    public async Task The_timeslot_popup_refuses_a_zero_duration_and_an_overlap_and_takes_a_slot_past_midnight()
     {
         await OpenDeviceSchedule();
         AddTimeslot("6:00", "2");
@@ -117,13 +117,21 @@ public class ScheduleJobsTests(BackendFixture backend) : IAsyncLifetime, IClassF
         Assert.Contains("should not be 0", Assert.Single(_phone.Alerts).Message);
         Run("answer ok", "type StartTime 7:00", "pick HourPicker 2", "tap Save");
         Assert.Contains("inside each other", Assert.Single(_phone.Alerts).Message);
-        // A slot past midnight is refused by the end time check, and the popup keeps answering.
-        Run("answer ok", "tap Cancel", "tap Add", "type StartTime 23:00", "pick HourPicker 2");
-        Assert.Contains("EndTime should always be superior", Assert.Single(_phone.Alerts).Message);
+        Run("answer ok", "type StartTime 6:00", "tap Save");
+        Assert.Contains("inside each other", Assert.Single(_phone.Alerts).Message);
+        // A start between the 5-minute steps is rounded down, as the end is.
+        Assert.Contains("TimePicker #StartTime 10:00", Run("answer ok", "type StartTime 10:03"));
 
-        var screen = Run("answer ok", "tap Cancel");
+        // A slot past midnight ends the next day; one that runs over it past midnight overlaps it.
+        var screen = Run("type StartTime 23:00", "tap Save");
+        Assert.Empty(_phone.Alerts);
+        InOrder(screen, "- item 2", "\"23:00\"", "\"01:00\"");
+        Run("tap Add", "type StartTime 22:00", "pick HourPicker 3", "tap Save");
+        Assert.Contains("inside each other", Assert.Single(_phone.Alerts).Message);
+
+        screen = Run("answer ok", "tap Cancel");
         Assert.Empty(Popup.OpenPopups);
-        Assert.Contains("CollectionView (1 items)", screen);
+        Assert.Contains("CollectionView (2 items)", screen);
     }
 
     [Fact]

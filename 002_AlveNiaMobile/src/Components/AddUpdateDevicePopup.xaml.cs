@@ -40,9 +40,9 @@ public partial class AddUpdateDevicePopup : Popup
         StartTime.Time = _deviceItem.StartTime;
         HourPicker.SelectedItem = _deviceItem.Duration.Hours.ToString();
         MinutePicker.SelectedItem = _deviceItem.Duration.Minutes.ToString();
-        // For an edit, end time is start plus duration, e.g. 22:00 plus 3h gives 1.01:00:00.
+        // For an edit, end time is start plus duration, wrapped past midnight, e.g. 22:00 plus 3h gives 01:00.
         TimeSpan dur = new(int.Parse(HourPicker.SelectedItem.ToString()), int.Parse(MinutePicker.SelectedItem.ToString()), 0);
-        EndTime.Time = StartTime.Time + dur;
+        EndTime.Time = StartTime.Time + dur < TimeSpan.FromHours(24) ? StartTime.Time + dur : StartTime.Time + dur - TimeSpan.FromHours(24);
     }
 
     private async void Save_Button_Clicked(object sender, EventArgs e)
@@ -64,14 +64,16 @@ public partial class AddUpdateDevicePopup : Popup
                                                     select x;
         if(_deviceItem == null)
         {
+            // The end before any wrap, past 24:00 when the slot crosses midnight.
+            TimeSpan end = StartTime.Time.Value.Add(new TimeSpan(hour, minute, 0));
             for (int i = 0; i < _timeslotsList.Count(); i++)
             {
-                // Rejects a new slot whose start or end lies strictly inside an existing slot, or
-                // that starts before and ends after an existing start. Touching edges (end equals
-                // another start) are allowed.
-                if ((StartTime.Time > _timeslotsList[i].StartTime && StartTime.Time < _timeslotsList[i].StartTime.Add(_timeslotsList[i].Duration))
-                    || (EndTime.Time > _timeslotsList[i].StartTime && EndTime.Time < _timeslotsList[i].StartTime.Add(_timeslotsList[i].Duration))
-                    || (StartTime.Time < _timeslotsList[i].StartTime && EndTime.Time > _timeslotsList[i].StartTime))
+                // Rejects a new slot that starts at the start of an existing slot or inside it, that
+                // ends strictly inside it, or that starts before and ends after an existing start.
+                // Touching edges (end equals another start) are allowed.
+                if ((StartTime.Time >= _timeslotsList[i].StartTime && StartTime.Time < _timeslotsList[i].StartTime.Add(_timeslotsList[i].Duration))
+                    || (end > _timeslotsList[i].StartTime && end < _timeslotsList[i].StartTime.Add(_timeslotsList[i].Duration))
+                    || (StartTime.Time < _timeslotsList[i].StartTime && end > _timeslotsList[i].StartTime))
                 {
                     await Shell.Current.DisplayAlert("ERROR", "You couldn't add two timeslots inside each other", "ok");
                     return;
@@ -118,22 +120,28 @@ public partial class AddUpdateDevicePopup : Popup
     {
         if (StartTime == null)
             return;
+        //round minutes down to a multiple of 5, as for the end time
+        if (StartTime.Time.Value.Minutes % 5 != 0)
+        {
+            StartTime.Time = new TimeSpan(StartTime.Time.Value.Hours, StartTime.Time.Value.Minutes / 5 * 5, 0);
+            return;
+        }
         //duration
         HourPicker.SelectedItem ??= "0";
         MinutePicker.SelectedItem ??= "0";
         TimeSpan dur = new(int.Parse(HourPicker.SelectedItem.ToString()), int.Parse(MinutePicker.SelectedItem.ToString()), 0);
         //Check if endTime goes over 00:00
-        if (StartTime.Time.Value.Add(dur) < new TimeSpan(23, 59, 59))
+        if (StartTime.Time.Value.Add(dur) < TimeSpan.FromHours(24))
         {
             EndTime.Time = StartTime.Time.Value.Add(dur);
         }
         else
         {
-            EndTime.Time = dur - (new TimeSpan(23, 59, 59) - StartTime.Time);
+            EndTime.Time = dur - (TimeSpan.FromHours(24) - StartTime.Time);
         }
-        // After a wrap the end is earlier than the start, so this resets the end to the start and
-        // the duration to zero.
-        if (EndTime.Time < StartTime.Time)
+        // After a wrap the slot crosses midnight and ends the next day; any other end earlier than
+        // the start resets the end to the start and the duration to zero.
+        if (EndTime.Time < StartTime.Time && StartTime.Time.Value.Add(dur) < TimeSpan.FromHours(24))
         {
             Shell.Current.DisplayAlert("ERROR", "Sorry, the EndTime should always be superior to StartTime .", "ok");
             EndTime.Time = StartTime.Time;
@@ -150,6 +158,9 @@ public partial class AddUpdateDevicePopup : Popup
 
         if (EndTime.Time < StartTime.Time)
         {
+            // A slot that crosses midnight ends the next day, at the start plus the pickers' duration.
+            if (EndTime.Time.Value.Add(TimeSpan.FromHours(24)) == StartTime.Time.Value.Add(new TimeSpan(int.Parse(SelectedHours), int.Parse(SelectedMinutes), 0)))
+                return;
             Shell.Current.DisplayAlert("ERROR", "Sorry, the EndTime should always be superior to StartTime .", "ok");
             EndTime.Time = StartTime.Time;
             return;
@@ -190,13 +201,13 @@ public partial class AddUpdateDevicePopup : Popup
             return;
         }
         //Check if endTime goes over 00:00
-        if (StartTime.Time.Value.Add(dur) < new TimeSpan(23, 59, 59))
+        if (StartTime.Time.Value.Add(dur) < TimeSpan.FromHours(24))
         {
             EndTime.Time = StartTime.Time.Value.Add(dur);
         }
         else
         {
-            EndTime.Time = dur - (new TimeSpan(23, 59, 59) - StartTime.Time);
+            EndTime.Time = dur - (TimeSpan.FromHours(24) - StartTime.Time);
         }
         SelectedMinutes = (dur.Minutes ).ToString();
     }
@@ -217,13 +228,13 @@ public partial class AddUpdateDevicePopup : Popup
             return;
         }
         //Check if endTime goes over 00:00
-        if (StartTime.Time.Value.Add(dur) < new TimeSpan(23, 59, 59))
+        if (StartTime.Time.Value.Add(dur) < TimeSpan.FromHours(24))
         {
             EndTime.Time = StartTime.Time.Value.Add(dur);
         }
         else
         {
-            EndTime.Time = dur - (new TimeSpan(23, 59, 59) - StartTime.Time);
+            EndTime.Time = dur - (TimeSpan.FromHours(24) - StartTime.Time);
         }
         SelectedHours = dur.Hours.ToString();
     }

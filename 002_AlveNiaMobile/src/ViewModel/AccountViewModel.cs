@@ -128,7 +128,7 @@ namespace AlveNia.Mobile.ViewModel
                     break;
 
                 case "English":
-                    culture = new CultureInfo("en-UK");
+                    culture = new CultureInfo("en-GB");
                     break;
 
                 case "Français":
@@ -136,7 +136,7 @@ namespace AlveNia.Mobile.ViewModel
                     break;
 
                 default:
-                    culture = new CultureInfo("en-UK");
+                    culture = new CultureInfo("en-GB");
                     break;
             }
 

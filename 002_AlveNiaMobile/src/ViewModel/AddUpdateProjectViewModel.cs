@@ -113,7 +113,7 @@ public partial class AddUpdateProjectViewModel: ObservableObject
         if (string.IsNullOrWhiteSpace(Name))
         {
             IsBusy = false;
-            SaveLabel = AppResources.Add_Update_Project_Save;
+            SaveLabel = string.IsNullOrEmpty(ProjectId) || Project == null ? AppResources.Add_Project_Text_Button : AppResources.Add_Update_Project_Save;
             IsSaveBtnEnabled = true;
 
             await Shell.Current.DisplayAlert(AppResources.Alert_Title_Error,
@@ -122,10 +122,11 @@ public partial class AddUpdateProjectViewModel: ObservableObject
             return;
         }
 
-        // Edit mode depends on ProjectId alone and expects OnAppearing to have loaded Project for
-        // that id.
-        if (!string.IsNullOrEmpty(ProjectId))
+        // Edit mode needs ProjectId and the Project that OnAppearing loaded for it; without that
+        // project the page shows the add label and creates one.
+        if (!string.IsNullOrEmpty(ProjectId) && Project != null)
         {
+            var saved = (Project.Name, Project.Size, Project.Planting, Project.Location, Project.ProjectSchedule.ScheduleVersion, Project.ProjectSchedule.TimeLine, Project.ProjectSchedule.OriginTime);
             Project.Name = Name;
             Project.Size = ProjectSize;
             Project.Planting = ProjectPlanting;
@@ -143,7 +144,8 @@ public partial class AddUpdateProjectViewModel: ObservableObject
             }
             catch (Exception e)
             {
-                // Project already carries the edits made above, and they are not rolled back here.
+                // The edits made above are rolled back, so the shared project keeps its saved values.
+                (Project.Name, Project.Size, Project.Planting, Project.Location, Project.ProjectSchedule.ScheduleVersion, Project.ProjectSchedule.TimeLine, Project.ProjectSchedule.OriginTime) = saved;
                 Console.WriteLine(e);
                 await Shell.Current.DisplayAlert(AppResources.Alert_Title_Error,
                     AppResources.Alert_External_Error, AppResources.Alert_Button_OK);

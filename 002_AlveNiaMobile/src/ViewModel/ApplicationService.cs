@@ -136,11 +136,11 @@ namespace AlveNia.Mobile.ViewModel
             AccountId = string.Empty;
             CurrentView = null;
             PreviousView = null;
-            CurrentProject = null;
             
             
                 
             DestroySharedViewsBindings();
+            CurrentProject = null;
            
         }
 

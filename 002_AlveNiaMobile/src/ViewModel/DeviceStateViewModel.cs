@@ -85,6 +85,7 @@ public partial class DeviceStateViewModel : ObservableObject
             IsConnected = false;
             SignalQuality = null;
             BatteryLevel = null;
+            _deviceDataVersion = null;
 
             ActuatorPosition = ActuatorPositions.Disconnected;
             ApprovalState = ActuatorApprovals.None;

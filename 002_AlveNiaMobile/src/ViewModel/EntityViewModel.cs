@@ -108,7 +108,7 @@ namespace AlveNia.Mobile.ViewModel
                     _isNew = value;
                     // A new record always counts as changed and due for validation; clearing IsNew
                     // leaves both flags set.
-                    _hasChanged |= value;
+                    HasChanged |= value;
                     HasChangedSinceLastValidation |= value;
                     OnPropertyChanged(nameof(IsNew));
                     CanSave = ComputeCanSave();

@@ -128,6 +128,7 @@ namespace AlveNia.Mobile.ViewModel
             }
             catch (Exception ex)
             {
+                _page--;
                 await _shellService.DisplayAlert(AppResources.Alert_Title_Error, AppResources.Error_Loading_Events, AppResources.Alert_Button_OK);
             }
             finally

@@ -89,7 +89,7 @@ namespace AlveNia.Mobile.ViewModel
             switch (parts.First())
             {
                 case "en":
-                    AppResources.Culture = new CultureInfo("en-UK");
+                    AppResources.Culture = new CultureInfo("en-GB");
                     ChangeDirection.Instance.FlowDirection = FlowDirection.LeftToRight;
                     EnglishButtonBarckgroundColor = Color.FromArgb("#C7DB9C");
                     break;
@@ -104,7 +104,7 @@ namespace AlveNia.Mobile.ViewModel
                     ArabicButtonBarckgroundColor = Color.FromArgb("#C7DB9C");
                     break;
                 default:
-                    AppResources.Culture = new CultureInfo("en-UK");
+                    AppResources.Culture = new CultureInfo("en-GB");
                     ChangeDirection.Instance.FlowDirection = FlowDirection.LeftToRight;
                     break;
             }
@@ -125,7 +125,7 @@ namespace AlveNia.Mobile.ViewModel
                     ChangeDirection.Instance.FlowDirection = FlowDirection.RightToLeft;
                     break;
                 case "English":
-                    culture = new CultureInfo("en-UK"); // or "en-US" for the United States, etc..
+                    culture = new CultureInfo("en-GB"); // or "en-US" for the United States, etc..
                     ChangeDirection.Instance.FlowDirection = FlowDirection.LeftToRight;
                     break;
                 case "French":
@@ -133,7 +133,7 @@ namespace AlveNia.Mobile.ViewModel
                     ChangeDirection.Instance.FlowDirection = FlowDirection.LeftToRight;
                     break;
                 default:
-                    culture = new CultureInfo("en-UK"); // Default to English
+                    culture = new CultureInfo("en-GB"); // Default to English
                     ChangeDirection.Instance.FlowDirection = FlowDirection.LeftToRight;
                     break;
             }

@@ -53,6 +53,7 @@ namespace AlveNia.Mobile.ViewModel
                 IsConnected = false;
                 SignalQuality = null;
                 BatteryLevel = null;
+                _deviceDataVersion = null;
             }
             else
             {

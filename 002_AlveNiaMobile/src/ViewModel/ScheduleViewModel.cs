@@ -215,12 +215,13 @@ public partial class ScheduleViewModel : ObservableObject
                         Console.WriteLine($"Device {device?.DeviceId} status not found!");
                 }
             }
-            //Update the device status
+            //Update the device status; rows exist only for devices with a schedule, so each row finds its device by id
             for (int i = 0; i < DeviceStatusViewModel.Count; i++)
             {
-                DeviceStatusViewModel[i].UpdateStatus(Project.ProjectSchedule.Devices[i].DeviceStatus.BatteryLevel,
-                                                    Project.ProjectSchedule.Devices[i].DeviceStatus.State,
-                                                    Project.ProjectSchedule.Devices[i].DeviceStatus.SignalQuality);
+                var deviceStatus = Project.ProjectSchedule.Devices.First(device => device.DeviceId == DeviceStatusViewModel[i].DeviceId).DeviceStatus;
+                DeviceStatusViewModel[i].UpdateStatus(deviceStatus.BatteryLevel,
+                                                    deviceStatus.State,
+                                                    deviceStatus.SignalQuality);
 
             }
     }

@@ -103,7 +103,7 @@ public partial class SchedulePage : ContentPage
         };
         // Initial values are assigned above, and these bindings keep the item in sync when the
         // status view model changes later.
-        devideItem.SetBinding(DeviceItem.AddNewDeviceProperty, new Binding { Source = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ScheduleViewModel)), Path = "DeleteUpdateDeviceCommand" });
+        devideItem.SetBinding(DeviceItem.AddNewDeviceProperty, new Binding { Source = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ScheduleViewModel)), Path = "DeleteUpdateDeviceCommand" });
         devideItem.SetBinding(DeviceItem.DeviceItemNameProperty, new Binding { Path = "DeviceName", Source = _viewModel });
         devideItem.SetBinding(DeviceItem.DeviceIdProperty, new Binding { Path = "DeviceId", Source = _viewModel });
 
@@ -125,8 +125,8 @@ public partial class SchedulePage : ContentPage
         // the end of the panel.
         DevicesStackPanel.Children.Remove(existingItem);
 
-        // Only a status with a non-empty schedule is taken for the rebuild.
-        var device = _viewModel.DevicesStatus.FirstOrDefault(d => d.DeviceId == existingItem.DeviceId && d.Schedule.Count != 0);
+        // The device's status is taken for the rebuild, also when its schedule is empty.
+        var device = _viewModel.DevicesStatus.FirstOrDefault(d => d.DeviceId == existingItem.DeviceId);
 
         await AddDeviceAsync(device, true);
     }
@@ -153,9 +153,9 @@ public partial class SchedulePage : ContentPage
         {
             var result = await CheckActivityTimeSlot(_deviceStatus.Device.Schedule);
 
-            // The index comes from DevicesStatus but is applied to the panel children, so both
-            // must keep the same order.
-            foreach (var child in (DevicesStackPanel.Children[_deviceStatus.Index] as DeviceItem)
+            // The panel item is found by its device id: a reloaded item moves to the end of the
+            // panel, so the panel's order differs from DevicesStatus.
+            foreach (var child in DevicesStackPanel.Children.OfType<DeviceItem>().First(d => d.DeviceId == id)
                 .DeviceData)
             {
                 var time = DateTime.ParseExact(child.Time, "HH:mm", CultureInfo.InvariantCulture);

@@ -18,7 +18,7 @@ public partial class SchedulePage : ContentPage
     private bool _isScan;
     public SchedulePage(SchedulePageViewModel schedulePageViewModel)
     {
-        BindingContext = new SchedulePageViewModel();
+        BindingContext = schedulePageViewModel;
 
         new GetDataFromServer().SetData();
         

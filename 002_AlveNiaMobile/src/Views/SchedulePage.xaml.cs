@@ -6,7 +6,7 @@ public partial class SchedulePage : ContentPage
 {
     /// <summary>
     /// Page receives its view model by constructor injection and uses it as the binding context;
-    /// the casts below assume BindingContext stays a ScheduleViewModel.
+    /// the casts below skip a binding context of another type.
     /// </summary>
     public SchedulePage(ScheduleViewModel VM)
     {
@@ -20,12 +20,12 @@ public partial class SchedulePage : ContentPage
     protected override void OnAppearing()
     {
         base.OnAppearing();
-        ((ScheduleViewModel)BindingContext)?.OnAppearingAsync();
+        (BindingContext as ScheduleViewModel)?.OnAppearingAsync();
     }
 
     protected override bool OnBackButtonPressed()
     {
-        var viewModel = (ScheduleViewModel)BindingContext;
+        var viewModel = BindingContext as ScheduleViewModel;
 
         // Ask view model to handle navigation instead of handling all the back handling logic
         viewModel?.GoBackCommand.Execute(this);

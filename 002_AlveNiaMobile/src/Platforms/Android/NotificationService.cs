@@ -78,10 +78,6 @@ namespace AlveNia.Mobile.Platforms.Android
                     return false;
                 }
 
-                // Fetched once. The provider below returns this same token on every automatic
-                // reconnect.
-                var token = await _authenticationService.GetTokenAsync();
-
                 // The old connection is disposed together with its handlers before it is replaced.
                 if (_hubConnection != null)
                 {
@@ -91,7 +87,8 @@ namespace AlveNia.Mobile.Platforms.Android
                 _hubConnection = new HubConnectionBuilder()
                     .WithUrl(_appSettings.DeviceStatusApiUri, options =>
                     {
-                        options.AccessTokenProvider = () => Task.FromResult(token);
+                        // Asked on every (re)connect, so an automatic reconnect sends a renewed token.
+                        options.AccessTokenProvider = () => _authenticationService.GetTokenAsync();
                         // The header is fixed when the connection is built. A later call with
                         // another router id reuses a connected hub and sends only the new id in
                         // the status request.
