@@ -140,7 +140,6 @@ namespace AlveNia.Mobile.ViewModel
             
                 
             DestroySharedViewsBindings();
-            CurrentProject = null;
            
         }
 

@@ -192,7 +192,7 @@ public partial class DeviceViewModel : EntityViewModel
         {
             OnDeviceChanged();
         }
-        else if (e.PropertyName is nameof(HasChanged) or nameof(IsNew))
+        else if (e.PropertyName == nameof(HasChanged))
         {
             State?.UpdateSyncState();
         }
