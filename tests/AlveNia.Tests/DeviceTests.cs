@@ -12,7 +12,7 @@ namespace AlveNia.Tests;
 /// A project's devices with live status, saving, adding a device, its settings and its swipe items.
 /// </summary>
 [Collection(BackendCollection.Name)]
-public class DeviceJobsTests(BackendFixture backend) : IDisposable, IClassFixture<BackendFixture>
+public class DeviceTests(BackendFixture backend) : IDisposable, IClassFixture<BackendFixture>
 {
     const string Modem = "20000002";
     Phone _phone;

@@ -11,7 +11,7 @@ namespace AlveNia.Tests;
 /// A device's schedule page and the event history, driven through the screens.
 /// </summary>
 [Collection(BackendCollection.Name)]
-public class ScheduleJobsTests(BackendFixture backend) : IAsyncLifetime, IClassFixture<BackendFixture>
+public class ScheduleTests(BackendFixture backend) : IAsyncLifetime, IClassFixture<BackendFixture>
 {
     private readonly Phone _phone = TestPhone.Start();
     private string _number;

@@ -4,12 +4,12 @@ using AlveNia.Mobile.ViewModel;
 using AlveNia.Mobile.Views;
 using Host;
 using Microsoft.Extensions.DependencyInjection;
-using static AlveNia.Tests.AccountJobsTests;
+using static AlveNia.Tests.AccountTests;
 
 namespace AlveNia.Tests;
 
 [Collection(BackendCollection.Name)]
-public class OnboardingJobsTests(BackendFixture backend) : IClassFixture<BackendFixture>
+public class OnboardingTests(BackendFixture backend) : IClassFixture<BackendFixture>
 {
     [Fact]
     public void After_a_sign_up_a_restart_goes_straight_home_signed_in()
@@ -143,7 +143,7 @@ public class OnboardingJobsTests(BackendFixture backend) : IClassFixture<Backend
 }
 
 [Collection(BackendCollection.Name)]
-public class AccountJobsTests(BackendFixture backend) : IClassFixture<BackendFixture>
+public class AccountTests(BackendFixture backend) : IClassFixture<BackendFixture>
 {
     internal static ApplicationService App(Phone phone) => phone.MauiApp.Services.GetRequiredService<ApplicationService>();
 

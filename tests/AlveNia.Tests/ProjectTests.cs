@@ -13,7 +13,7 @@ namespace AlveNia.Tests;
 /// The project list, adding, editing and deleting a project, and its modem, driven through the screens.
 /// </summary>
 [Collection(BackendCollection.Name)]
-public class ProjectJobsTests(BackendFixture backend) : IClassFixture<BackendFixture>
+public class ProjectTests(BackendFixture backend) : IClassFixture<BackendFixture>
 {
     private string _account;
     private readonly List<Project> _projects = [];
