@@ -228,10 +228,6 @@ namespace AlveNia.Mobile.ViewModel
         {
             if (await _authenticationService.Logout())
             {
-                Subscription temp = new Subscription();
-                temp.Id = "";
-                temp.PhoneNumber = "";
-                temp.UserName = "";
                 string jsonFilePath = Path.Combine(FileSystem.Current.AppDataDirectory, "Subscription.json");
                 File.Delete(jsonFilePath);
 

@@ -40,7 +40,6 @@ namespace AlveNia.Mobile.ViewModel
             _notificationService = new Lazy<INotificationService>(() => _serviceProvider.GetRequiredService<INotificationService>());
             _stateService = new Lazy<IStateService>(() => _serviceProvider.GetRequiredService<IStateService>());
             _authenticationService = new Lazy<IAuthenticationService>(() => _serviceProvider.GetRequiredService<IAuthenticationService>());
-            _authenticationService = new Lazy<IAuthenticationService>(() => _serviceProvider.GetRequiredService<IAuthenticationService>());
             _subscriptionService = new Lazy<ISubscriptionService>(() => _serviceProvider.GetRequiredService<ISubscriptionService>());
 
             // The same token source is passed to every home view model built, including ones

@@ -35,7 +35,6 @@ namespace AlveNia.Mobile.ViewModel
             _notificationService = new Lazy<INotificationService>(() => _serviceProvider.GetRequiredService<INotificationService>());
             _stateService = new Lazy<IStateService>(() => _serviceProvider.GetRequiredService<IStateService>());
             _authenticationService = new Lazy<IAuthenticationService>(() => _serviceProvider.GetRequiredService<IAuthenticationService>());
-            _authenticationService = new Lazy<IAuthenticationService>(() => _serviceProvider.GetRequiredService<IAuthenticationService>());
             _subscriptionService = new Lazy<ISubscriptionService>(() => _serviceProvider.GetRequiredService<ISubscriptionService>());
 
             _cancellationTokenSource = new CancellationTokenSource();

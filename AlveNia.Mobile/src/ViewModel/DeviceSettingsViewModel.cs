@@ -226,13 +226,13 @@ public partial class DeviceSettingsViewModel : PageViewModel
 
             if (await _shellService.ShowConfirmationPopup(AppResources.Alert_Unlink_Fertilizer_Schedules) == "yes")
             {
-                foreach (var unusedDevice in Project.Devices)
+                foreach (var projectDevice in Project.Devices)
                 {
-                    foreach (var unuseSchedule in unusedDevice.Schedule.Where(sch => sch.IsFertilizer && sch.Enabled)
+                    foreach (var fertilizerTimeslot in projectDevice.Schedule.Where(sch => sch.IsFertilizer && sch.Enabled)
                                  .ToList())
                     {
-                        unusedDevice.Schedule.Remove(unuseSchedule);
-                        unusedDevice.OnTimeSlotChanged(unuseSchedule, RecordChangeAction.Delete);
+                        projectDevice.Schedule.Remove(fertilizerTimeslot);
+                        projectDevice.OnTimeSlotChanged(fertilizerTimeslot, RecordChangeAction.Delete);
                     }
                 }
 

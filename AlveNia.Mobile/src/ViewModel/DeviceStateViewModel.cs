@@ -111,10 +111,10 @@ public partial class DeviceStateViewModel : ObservableObject
         ShowSignal = !_isLowResolution && status.SignalQuality != null && status.SignalQuality > 0;
         ShowBattery = !_isLowResolution && status.BatteryLevel != null && status.BatteryLevel > 0;
 
-        var perDecodified = Decode(status?.State);
-        ActuatorPosition = perDecodified.ActuatorPosition;
-        ApprovalState = perDecodified.ActuatorApproval;
-        DeviceState = perDecodified.DevState;
+        var decoded = Decode(status?.State);
+        ActuatorPosition = decoded.ActuatorPosition;
+        ApprovalState = decoded.ActuatorApproval;
+        DeviceState = decoded.DevState;
 
         FlowState = ComputeFlowState();
 
@@ -143,7 +143,7 @@ public partial class DeviceStateViewModel : ObservableObject
 
     public static (ActuatorPositions ActuatorPosition, ActuatorApprovals ActuatorApproval, DeviceStates DevState) Decode(byte? stateValue)
     {
-        const byte WORD_MASK_0F = 0x0F;
+        const byte NibbleMask = 0x0F;
 
         if (stateValue is null)
         {
@@ -152,13 +152,13 @@ public partial class DeviceStateViewModel : ObservableObject
 
         var raw = (byte) stateValue;
 
-        var st_dev = (DeviceStates)((raw >> 4) & WORD_MASK_0F);
+        var deviceState = (DeviceStates)((raw >> 4) & NibbleMask);
 
-        var st32 = (byte)(raw & WORD_MASK_0F);
-        var actuatorPosition = (ActuatorPositions)(st32 & 3);
-        var actuatorApproval = (ActuatorApprovals)((st32 >> 2) & 3);
+        var actuatorBits = (byte)(raw & NibbleMask);
+        var actuatorPosition = (ActuatorPositions)(actuatorBits & 3);
+        var actuatorApproval = (ActuatorApprovals)((actuatorBits >> 2) & 3);
 
-        return (actuatorPosition, actuatorApproval, st_dev);
+        return (actuatorPosition, actuatorApproval, deviceState);
     }
 
     public void OnUpstreamDevicePositionChanged(DeviceViewModel upstreamDevice)

@@ -6,7 +6,7 @@ namespace AlveNia.Mobile.ViewModel;
 
 public partial class DeviceStatusViewModel : ObservableObject
 {
-    #region sensorDef
+    #region Constructor
 
     /// <summary>
     /// Copies identity, configuration and the current status from the schedule; DeviceStatus must

@@ -70,8 +70,8 @@ namespace AlveNia.Mobile.ViewModel
                     Row = _step
                 };
 
-                var p = await _stateService.GetHistoryStatusAsync(AccountId, (long)Project.ModemId, filter);
-                foreach(var item in p.Reverse())
+                var events = await _stateService.GetHistoryStatusAsync(AccountId, (long)Project.ModemId, filter);
+                foreach(var item in events.Reverse())
                 {
                     Data.Add(item);
                 }
@@ -188,23 +188,23 @@ namespace AlveNia.Mobile.ViewModel
         {
             if (DeviceIDs.Count == 1)
             {
-                var homeParams = new Dictionary<string, object>
+                var deviceScheduleParams = new Dictionary<string, object>
                 {
                     { nameof(ProjectId), ProjectId },
                     { "DeviceId", DeviceIDs.FirstOrDefault() },
                     { nameof(AccountId), AccountId }
                 };
-                await _shellService.GoToAsync(nameof(DeviceScheduleView), homeParams);
+                await _shellService.GoToAsync(nameof(DeviceScheduleView), deviceScheduleParams);
             }
             else
             {
-                var settingParams = new Dictionary<string, object>
+                var projectDevicesParams = new Dictionary<string, object>
                 {
                     { nameof(ProjectId), ProjectId },
                     { nameof(AccountId), AccountId }
                 };
 
-                await _shellService.GoToAsync(nameof(ProjectDevicesView), settingParams);
+                await _shellService.GoToAsync(nameof(ProjectDevicesView), projectDevicesParams);
             }
         }
     }

@@ -46,7 +46,6 @@ public partial class ProjectSettingsViewModel : PageViewModel
         _size = Project?.Size ?? 0;
         _planting = Project?.Planting ?? string.Empty;
         _location = Project?.Location ?? string.Empty;
-        _location = Project?.Location ?? string.Empty;
         _isStandBy = Project?.IsStandBy ?? false;
         _standbyStart = Project?.StandByStart;
         _standbyDuration = Project?.StandByDuration;
@@ -181,7 +180,7 @@ public partial class ProjectSettingsViewModel : PageViewModel
     {
         AppViewModel.PreviousView = nameof(ProjectSettingsPage);
         AppViewModel.DestroySharedViewsBindings();
-        await _shellService.GoToAsync($"{nameof(HomePage)}");
+        await _shellService.GoToAsync(nameof(HomePage));
         // Cleared only after navigation finishes, so the button stays disabled during the page
         // change.
         SetBusyState(false, saveLabel);
@@ -199,6 +198,6 @@ public partial class ProjectSettingsViewModel : PageViewModel
     {
         // Leaves without copying the edits into Project.
         AppViewModel.PreviousView = nameof(ProjectSettingsPage);
-        await _shellService.GoToAsync($"{nameof(HomePage)}");
+        await _shellService.GoToAsync(nameof(HomePage));
     }
 }

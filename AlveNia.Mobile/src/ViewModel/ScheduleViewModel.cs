@@ -87,26 +87,26 @@ public partial class ScheduleViewModel : ObservableObject
             if (device.Schedule is not null) {
 				// The same local midnight is passed to Compute and GetRange, so the listed slots
 				// belong to the day that was computed.
-				DateTime now = DateTimeOffset.Now.Date;
+				DateTime today = DateTimeOffset.Now.Date;
                 ScheduleTimeline scheduleTimeline = new ScheduleTimeline(device.Schedule, Project.ProjectSchedule.TimeLine, Project.ProjectSchedule.OriginTime);
-				scheduleTimeline.Compute(now);
+				scheduleTimeline.Compute(today);
 
-				var device1 = new DeviceSchedule { 
+				var listedDevice = new DeviceSchedule { 
                      DeviceId = device.DeviceId,
 					 DeviceStatus = device.DeviceStatus,
 					 DeviceName = device.DeviceName,
 					 
 				};
-                var ims = new ObservableCollection<Timeslot>();
+                var timeslots = new ObservableCollection<Timeslot>();
 
-				foreach (var timeslot in scheduleTimeline.GetRange(now))
+				foreach (var timeslot in scheduleTimeline.GetRange(today))
 				{
-                    ims.Add(timeslot);
+                    timeslots.Add(timeslot);
 
 				}
-				device1.Schedule = ims;
+				listedDevice.Schedule = timeslots;
 
-					DeviceStatusViewModel.Add(new DeviceStatusViewModel(device1));
+					DeviceStatusViewModel.Add(new DeviceStatusViewModel(listedDevice));
                
             }
          

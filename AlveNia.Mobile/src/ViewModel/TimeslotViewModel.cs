@@ -100,7 +100,7 @@ public partial class TimeslotViewModel : ObservableObject
     /// </summary>
     internal void Refresh(DateTime utcNow, long timeLine, long originTime)
     {
-        const long day = 86400;
+        const long day = TimeSpan.SecondsPerDay;
         var line = timeLine > 0 ? timeLine : 7 * day;
         long Mod(long x) => (x % line + line) % line;
         var now = Mod(new DateTimeOffset(utcNow, TimeSpan.Zero).ToUnixTimeSeconds() - originTime);
