@@ -14,32 +14,32 @@ public partial class AddUpdateDevicePopup : Popup
     /// <summary>
     /// Null means the popup adds a new timeslot; otherwise it edits or deletes this one.
     /// </summary>
-    private readonly Timeslot _deviceItem; //for update only
+    private readonly Timeslot _timeslot; //for update only
     private readonly ObservableCollection<Timeslot> _timeslotsList;
     public string? SelectedHours { get; set; }
     public string? SelectedMinutes { get; set; }
-    public bool IsDeviceItemRemoved { get; set; }
+    public bool IsTimeslotRemoved { get; set; }
 
-    public AddUpdateDevicePopup(Timeslot? deviceItem, ObservableCollection<Timeslot> timeslotsList)
+    public AddUpdateDevicePopup(Timeslot? timeslot, ObservableCollection<Timeslot> timeslotsList)
 	{
 		InitializeComponent();
-        _deviceItem = deviceItem;
+        _timeslot = timeslot;
         _timeslotsList = timeslotsList;
-        IsDeviceItemRemoved = false;
+        IsTimeslotRemoved = false;
         // Pickers may start unselected, so they default to "0" before their items are parsed.
         HourPicker.SelectedItem ??= "0";
         MinutePicker.SelectedItem ??= "0";
         SelectedHours = HourPicker.SelectedItem.ToString();
         SelectedMinutes = MinutePicker.SelectedItem.ToString();
-        if (_deviceItem == null)
+        if (_timeslot == null)
         {
             DeleteButton.IsVisible = false;
             return;
         }
 
-        StartTime.Time = _deviceItem.StartTime;
-        HourPicker.SelectedItem = _deviceItem.Duration.Hours.ToString();
-        MinutePicker.SelectedItem = _deviceItem.Duration.Minutes.ToString();
+        StartTime.Time = _timeslot.StartTime;
+        HourPicker.SelectedItem = _timeslot.Duration.Hours.ToString();
+        MinutePicker.SelectedItem = _timeslot.Duration.Minutes.ToString();
         // For an edit, end time is start plus duration, wrapped past midnight, e.g. 22:00 plus 3h gives 01:00.
         TimeSpan dur = new(int.Parse(HourPicker.SelectedItem.ToString()), int.Parse(MinutePicker.SelectedItem.ToString()), 0);
         EndTime.Time = StartTime.Time + dur < TimeSpan.FromHours(24) ? StartTime.Time + dur : StartTime.Time + dur - TimeSpan.FromHours(24);
@@ -59,10 +59,7 @@ public partial class AddUpdateDevicePopup : Popup
         HourPicker.SelectedItem ??= "0";
         MinutePicker.SelectedItem ??= "0";
 
-        IEnumerable<Timeslot> sortedTimeslotsList = from x in _timeslotsList
-                                                    orderby x.StartTime
-                                                    select x;
-        if(_deviceItem == null)
+        if(_timeslot == null)
         {
             // The end before any wrap, past 24:00 when the slot crosses midnight.
             TimeSpan end = StartTime.Time.Value.Add(new TimeSpan(hour, minute, 0));
@@ -102,16 +99,14 @@ public partial class AddUpdateDevicePopup : Popup
     {
         HourPicker.SelectedItem ??= "0";
         MinutePicker.SelectedItem ??= "0";
-        TimeSpan dur = new TimeSpan(int.Parse(HourPicker.SelectedItem.ToString()), int.Parse(MinutePicker.SelectedItem.ToString()), 0);
-        PopupData result = new PopupData { };
-        Close(result);
+        Close(new PopupData());
     }
-    private void Button_Clicked(object sender, EventArgs e)
+    private void Cancel_Button_Clicked(object sender, EventArgs e)
     {
         // Puts back the item if it was marked removed, so cancelling leaves the list as it was.
-        if (IsDeviceItemRemoved)
+        if (IsTimeslotRemoved)
         {
-            _timeslotsList.Add(_deviceItem);
+            _timeslotsList.Add(_timeslot);
         }
         Close();
     }

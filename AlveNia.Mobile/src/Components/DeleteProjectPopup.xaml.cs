@@ -13,13 +13,11 @@ public partial class DeleteProjectPopup : Popup
 
     void Yes_Button_Clicked(System.Object sender, System.EventArgs e)
     {
-        string result = "yes";
-        Close(result);
+        Close("yes");
     }
 
     void No_Button_Clicked(System.Object sender, System.EventArgs e)
     {
-        string result = "no";
-        Close(result);
+        Close("no");
     }
 }

@@ -15,15 +15,13 @@ public partial class DeleteUpdateDevicePopup : Popup
     /// Wired to the Update button in the XAML; closing returns the exact string "Update" to the
     /// awaiting caller.
     /// </summary>
-    private void Button_Clicked(object sender, EventArgs e)
+    private void Update_Button_Clicked(object sender, EventArgs e)
     {
-        var result = "Update";
-        Close(result);
+        Close("Update");
     }
 
-    private void Button_Clicked_1(object sender, EventArgs e)
+    private void Delete_Button_Clicked(object sender, EventArgs e)
     {
-        var result = "Delete";
-        Close(result);
+        Close("Delete");
     }
 }

@@ -13,21 +13,21 @@ public partial class DeviceTitlePopup : Popup
     /// A null name marks a new device: the Cancel button is hidden, so the popup closes only
     /// through save or delete.
     /// </summary>
-    public DeviceTitlePopup(string _deviceName, bool _isRepeater = false)
+    public DeviceTitlePopup(string deviceName, bool isRepeater = false)
     {
         InitializeComponent();
 
-        InitName = _deviceName;
-        CheckBox.IsChecked = _isRepeater;
+        InitName = deviceName;
+        CheckBox.IsChecked = isRepeater;
 
-        if (_deviceName == null)
+        if (deviceName == null)
         {
             Cancel_Button.IsVisible = false;
         }
 
-        if (!string.IsNullOrEmpty(_deviceName))
+        if (!string.IsNullOrEmpty(deviceName))
         {
-            DeviceName.Text = _deviceName;
+            DeviceName.Text = deviceName;
         }
 
         ErrorHint.IsVisible = false;

@@ -16,13 +16,11 @@ public partial class UnpairModemPopup : Popup
     /// </summary>
     private void Yes_Button_Clicked(object sender, EventArgs e)
     {
-        var result = "yes";
-        Close(result);
+        Close("yes");
     }
 
     private void No_Button_Clicked(object sender, EventArgs e)
     {
-        var result = "no";
-        Close(result);
+        Close("no");
     }
 }

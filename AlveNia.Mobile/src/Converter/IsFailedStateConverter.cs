@@ -7,8 +7,8 @@ public class IsFailedStateConverter:IValueConverter
 {
     public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        byte? s = value as byte?;
-        return s == 1;
+        byte? state = value as byte?;
+        return state == 1;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

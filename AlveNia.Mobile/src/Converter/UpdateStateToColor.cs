@@ -8,9 +8,9 @@ public class UpdateStateToColor : IValueConverter
     {
         // A non-string value becomes null and falls to the default, so only the two listed icon
         // glyphs avoid the orange-red colour.
-        var result = value as string;
+        var glyph = value as string;
 
-        return result switch
+        return glyph switch
         {
             "\uE86C" => Colors.LimeGreen,
             "\uE923" => Colors.Orange,
