@@ -1,4 +1,3 @@
-using Microsoft.Maui.Controls.Xaml;
 using AlveNia.Mobile.Extension;
 using AlveNia.Mobile.Model;
 using AlveNia.Mobile.Resources.Languages;
@@ -46,21 +45,21 @@ public partial class HomePage : ContentPage
 
 		stackLayoutOfflineInfoView.Children.Add(imageInternet);
 
-		Label labelRoundStationRunning = new Label
+		Label labelNoInternet = new Label
 		{
 			Text = AppResources.No_Internet_Access_Text1,
 			Style = (Style)Application.Current.Resources["Title"],
 			TextColor = (Color)Application.Current.Resources["White"]
 		};
-		Label labelRoundStationRunningSmall = new Label
+		Label labelNoInternetSmall = new Label
 		{
 			Text = AppResources.No_Internet_Access_Text2,
 			Style = (Style)Application.Current.Resources["SmallText"],
 			TextColor = (Color)Application.Current.Resources["Tertiary"]
 		};
 
-		stackLayoutOfflineInfoView.Children.Add(labelRoundStationRunning);
-		stackLayoutOfflineInfoView.Children.Add(labelRoundStationRunningSmall);
+		stackLayoutOfflineInfoView.Children.Add(labelNoInternet);
+		stackLayoutOfflineInfoView.Children.Add(labelNoInternetSmall);
 
 		Button buttonTryAgain = new Button
 		{
@@ -230,26 +229,26 @@ public partial class HomePage : ContentPage
 		};
 		gridShortCut.SetValue(Grid.RowProperty, 1);
 
-		VerticalStackLayout stackLayoutModule1 = new VerticalStackLayout
+		VerticalStackLayout stackLayoutAddProject = new VerticalStackLayout
 		{
 			BackgroundColor = (Color)Application.Current.Resources["Primary"],
 			VerticalOptions = LayoutOptions.Center,
 			Padding = new Thickness(20, 0),
 		};
-		stackLayoutModule1.SetValue(Grid.ColumnProperty, 0);
+		stackLayoutAddProject.SetValue(Grid.ColumnProperty, 0);
 
-		stackLayoutModule1.SetBinding(View.HorizontalOptionsProperty, ((IMarkupExtension<BindingBase>)new OnOrientationExtension
+		stackLayoutAddProject.SetBinding(View.HorizontalOptionsProperty, new OnOrientationExtension
 		{
 			Portrait = LayoutOptions.Center,
 			Landscape = LayoutOptions.End
-		}).ProvideValue(null));
+		}.ProvideValue(null));
 
-		StackLayout mainStackLayout = new StackLayout();
-		mainStackLayout.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
-		mainStackLayout.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
-		mainStackLayout.SetValue(StackBase.SpacingProperty, 2d);
+		StackLayout addProjectStackLayout = new StackLayout();
+		addProjectStackLayout.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
+		addProjectStackLayout.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);
+		addProjectStackLayout.SetValue(StackBase.SpacingProperty, 2d);
 
-		Label labelPostImage = new Label
+		Label labelAddProjectImage = new Label
 		{
 			Text = FontIcon.NewProject,
 			HorizontalTextAlignment = TextAlignment.Center,
@@ -259,19 +258,19 @@ public partial class HomePage : ContentPage
 			FontFamily = "MaterialIcons-Outlined-Regular"
 		};
 
-		mainStackLayout.Children.Add(labelPostImage);
+		addProjectStackLayout.Children.Add(labelAddProjectImage);
 
-		Label labelPostTitle = new Label
+		Label labelAddProjectTitle = new Label
 		{
 			Text = AppResources.Add_Project_Text_Button,
 			TextColor = (Color)Application.Current.Resources["Tertiary"]
 		};
 
-		mainStackLayout.Children.Add(labelPostTitle);
+		addProjectStackLayout.Children.Add(labelAddProjectTitle);
 
-		Border borderPost = new Border
+		Border borderAddProject = new Border
 		{
-			Content = mainStackLayout,
+			Content = addProjectStackLayout,
 			HeightRequest = 80,
 			WidthRequest = 120,
 			BackgroundColor = Colors.Transparent,
@@ -279,7 +278,7 @@ public partial class HomePage : ContentPage
 			StrokeShape = new Microsoft.Maui.Controls.Shapes.RoundRectangle { CornerRadius = new CornerRadius(40) }
 		};
 
-		var touchPostBehavior = new CommunityToolkit.Maui.Behaviors.TouchBehavior
+		var touchAddProjectBehavior = new CommunityToolkit.Maui.Behaviors.TouchBehavior
 		{
 			DefaultAnimationDuration = 100,
 			PressedAnimationEasing = Microsoft.Maui.Easing.CubicIn,
@@ -287,27 +286,27 @@ public partial class HomePage : ContentPage
 			PressedOpacity = 0.4
 		};
 
-		borderPost.Behaviors.Add(touchPostBehavior);
+		borderAddProject.Behaviors.Add(touchAddProjectBehavior);
 
-		TapGestureRecognizer tapGestureRecognizerAddPost = new TapGestureRecognizer();
-		tapGestureRecognizerAddPost.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(HomePageViewModel.AddProjectCommand)));
-		borderPost.GestureRecognizers.Add(tapGestureRecognizerAddPost);
+		TapGestureRecognizer tapGestureRecognizerAddProject = new TapGestureRecognizer();
+		tapGestureRecognizerAddProject.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(HomePageViewModel.AddProjectCommand)));
+		borderAddProject.GestureRecognizers.Add(tapGestureRecognizerAddProject);
 
-		stackLayoutModule1.Children.Add(borderPost);
+		stackLayoutAddProject.Children.Add(borderAddProject);
 
-		VerticalStackLayout stackLayoutModule2 = new VerticalStackLayout
+		VerticalStackLayout stackLayoutAccount = new VerticalStackLayout
 		{
 			VerticalOptions = LayoutOptions.Center,
 			Padding = new Thickness(20, 0),
 			BackgroundColor = (Color)Application.Current.Resources["Primary"],
 		};
-		stackLayoutModule2.SetValue(Grid.ColumnProperty, 1);
+		stackLayoutAccount.SetValue(Grid.ColumnProperty, 1);
 
-		stackLayoutModule2.SetBinding(View.HorizontalOptionsProperty, ((IMarkupExtension<BindingBase>)new OnOrientationExtension
+		stackLayoutAccount.SetBinding(View.HorizontalOptionsProperty, new OnOrientationExtension
 		{
 			Portrait = LayoutOptions.Center,
 			Landscape = LayoutOptions.Start
-		}).ProvideValue(null));
+		}.ProvideValue(null));
 
 		StackLayout accountStackLayout = new StackLayout();
 		accountStackLayout.SetValue(View.VerticalOptionsProperty, LayoutOptions.Center);
@@ -358,10 +357,10 @@ public partial class HomePage : ContentPage
 		tapGestureRecognizerAccount.SetBinding(TapGestureRecognizer.CommandProperty, new Binding(nameof(HomePageViewModel.AccountPageCommand)));
 		borderAccount.GestureRecognizers.Add(tapGestureRecognizerAccount);
 
-		stackLayoutModule2.Children.Add(borderAccount);
+		stackLayoutAccount.Children.Add(borderAccount);
 
-		gridShortCut.Children.Add(stackLayoutModule1);
-		gridShortCut.Children.Add(stackLayoutModule2);
+		gridShortCut.Children.Add(stackLayoutAddProject);
+		gridShortCut.Children.Add(stackLayoutAccount);
 
 		grid.Children.Add(gridShortCut);
 		Content = grid;

@@ -38,7 +38,7 @@ namespace AlveNia.Mobile.Views
                 BackgroundColor = GetColorResource("Primary")
             };
 
-            var scrollViewOrientation = new ScrollView
+            var horizontalScrollView = new ScrollView
             {
                 Orientation = ScrollOrientation.Horizontal
             };
@@ -70,14 +70,14 @@ namespace AlveNia.Mobile.Views
             connectionStatusText.SetBinding(Label.TextProperty, new Binding(nameof(ScheduleViewModel.IsDeviceConnected), converter: isDeviceConnectedToString));
             connectedStatusStackLayout.Children.Add(connectionStatusText);
 
-            var relativeLayout = new AbsoluteLayout();
-            relativeLayout.Children.Add(connectedStatusStackLayout);
+            var timelineLayout = new AbsoluteLayout();
+            timelineLayout.Children.Add(connectedStatusStackLayout);
 
             for (var hour = 0; hour <= 24; hour++)
             {
                 var hourTick = CreateLine(0d, 20d, 2d);
                 AbsoluteLayout.SetLayoutBounds(hourTick, new Rect(100d + hour * 60d, 0d, 5d, 20d));
-                relativeLayout.Children.Add(hourTick);
+                timelineLayout.Children.Add(hourTick);
             }
 
             for (var hour = 1; hour <= 24; hour++)
@@ -89,41 +89,41 @@ namespace AlveNia.Mobile.Views
                     TextColor = Colors.White
                 };
                 AbsoluteLayout.SetLayoutBounds(hourLabel, new Rect(85d + hour * 60d, 0d, 20d, 20d));
-                relativeLayout.Children.Add(hourLabel);
+                timelineLayout.Children.Add(hourLabel);
             }
 
             var timeAxis = CreateLine(1440d, 0d, 3d);
             AbsoluteLayout.SetLayoutBounds(timeAxis, new Rect(100d, 20d, 1440d, 10d));
-            relativeLayout.Children.Add(timeAxis);
+            timelineLayout.Children.Add(timeAxis);
 
-            var stackLayout2 = new VerticalStackLayout();
-            stackLayout2.Children.Add(relativeLayout);
+            var scheduleStackLayout = new VerticalStackLayout();
+            scheduleStackLayout.Children.Add(timelineLayout);
 
-            var collectionView1 = new CollectionView();
-            collectionView1.SetBinding(ItemsView.ItemsSourceProperty, nameof(ScheduleViewModel.DeviceStatusViewModel));
-            collectionView1.FlowDirection = FlowDirection.LeftToRight;
-            collectionView1.ItemTemplate = new DataTemplate(LoadDataTemplate);
-            stackLayout2.Children.Add(collectionView1);
+            var deviceStatusCollectionView = new CollectionView();
+            deviceStatusCollectionView.SetBinding(ItemsView.ItemsSourceProperty, nameof(ScheduleViewModel.DeviceStatusViewModel));
+            deviceStatusCollectionView.FlowDirection = FlowDirection.LeftToRight;
+            deviceStatusCollectionView.ItemTemplate = new DataTemplate(LoadDataTemplate);
+            scheduleStackLayout.Children.Add(deviceStatusCollectionView);
 
-            var deviceItem2 = new DeviceItem();
-            deviceItem2.SetValue(DeviceItem.DeviceItemNameProperty, "+");
-            deviceItem2.SetBinding(DeviceItem.AddNewDeviceProperty, nameof(ScheduleViewModel.AddNewDeviceCommand));
-            deviceItem2.SetValue(DeviceItem.IsDevicestatusVisibleProperty, false);
-            deviceItem2.SetValue(DeviceItem.IsLineVisibleProperty, false);
-            deviceItem2.SetValue(DeviceItem.IsDurationVisibleProperty, false);
-            deviceItem2.SetValue(DeviceItem.DeviceLabelSizeProperty, 25);
-            stackLayout2.Children.Add(deviceItem2);
+            var addDeviceItem = new DeviceItem();
+            addDeviceItem.SetValue(DeviceItem.DeviceItemNameProperty, "+");
+            addDeviceItem.SetBinding(DeviceItem.AddNewDeviceProperty, nameof(ScheduleViewModel.AddNewDeviceCommand));
+            addDeviceItem.SetValue(DeviceItem.IsDevicestatusVisibleProperty, false);
+            addDeviceItem.SetValue(DeviceItem.IsLineVisibleProperty, false);
+            addDeviceItem.SetValue(DeviceItem.IsDurationVisibleProperty, false);
+            addDeviceItem.SetValue(DeviceItem.DeviceLabelSizeProperty, 25);
+            scheduleStackLayout.Children.Add(addDeviceItem);
 
-            var label7 = new Label
+            var iconLabel = new Label
             {
                 FontSize = 25d,
                 FontFamily = "MaterialIcons-Outlined-Regular",
                 TextColor = GetColorResource("Tertiary")
             };
-            stackLayout2.Children.Add(label7);
+            scheduleStackLayout.Children.Add(iconLabel);
 
-            scrollViewOrientation.Content = stackLayout2;
-            scrollView.Content = scrollViewOrientation;
+            horizontalScrollView.Content = scheduleStackLayout;
+            scrollView.Content = horizontalScrollView;
             Content = scrollView;
         }
 
