@@ -19,5 +19,5 @@ public interface INotificationService
     Task DeviceStatusReceived(StatusReport statusReport);
     Task RequestStatusReport(ulong routerId);
     void RegisterUserDevice(string userId);
-    NotificationData? PeekNotificationData();
+    NotificationData? TakeNotificationData();
 }

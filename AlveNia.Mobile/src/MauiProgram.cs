@@ -92,7 +92,7 @@ public static class MauiProgram
             }
         };
 
-        builder.Services.AddHttpClient("client", option => option.BaseAddress = settings.BaseAddressUri)
+        builder.Services.AddHttpClient("client", client => client.BaseAddress = settings.BaseAddressUri)
             .AddHttpMessageHandler<TokenHandler>()
             .AddStandardResilienceHandler(option =>
             {
@@ -102,7 +102,7 @@ public static class MauiProgram
                 option.CircuitBreaker = httpResilienceOptions.CircuitBreaker;
             });
 
-        builder.Services.AddHttpClient("subscription", option => option.BaseAddress = settings.BaseAddressUri)
+        builder.Services.AddHttpClient("subscription", client => client.BaseAddress = settings.BaseAddressUri)
             .AddStandardResilienceHandler(option =>
             {
                 option.TotalRequestTimeout = httpResilienceOptions.TotalRequestTimeout;

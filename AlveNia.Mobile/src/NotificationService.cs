@@ -163,7 +163,7 @@ public class NotificationService : INotificationService
         };
     }
 
-    public NotificationData? PeekNotificationData()
+    public NotificationData? TakeNotificationData()
     {
         if (NotificationData == null)
         {

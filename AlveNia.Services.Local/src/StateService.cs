@@ -111,24 +111,23 @@ public class StateService(
         project.UserId = _authenticationService.CurrentUserId;
 
         ProjectDto dto;
-        Func<Task<HttpResponseMessage>> resultTask;
+        Func<Task<HttpResponseMessage>> sendRequest;
         if (project.IsNew) // new project
         {
             project.AccountId = accountId; //required during project creation 
             project.ProjectSchedule =
                 new ProjectSchedule { ScheduleVersion = 1 }; // required during project creation 
             dto = project.ToNewProjectDto();
-            resultTask = () => client.PostAsJsonAsync($"api/accounts/{accountId}/projects", dto);
+            sendRequest = () => client.PostAsJsonAsync($"api/accounts/{accountId}/projects", dto);
         }
         else // update existing project
         {
             dto = project.ToUpdatedProjectDto();
-            resultTask = () => client.PutAsJsonAsync($"api/accounts/{accountId}/projects/{project.Id}", dto);
+            sendRequest = () => client.PutAsJsonAsync($"api/accounts/{accountId}/projects/{project.Id}", dto);
         }
 
         dto.ProjectSchedule ??= new ProjectScheduleDto();
         dto.ProjectSchedule.Devices ??= [];
-        var offset = DateTimeOffset.Now.Offset;
         foreach (var device in dto.ProjectSchedule.Devices)
         {
             device.Schedule ??= [];
@@ -136,7 +135,7 @@ public class StateService(
 
         string error = "unkown";
         // Sent only now, once the defaults above are in the body.
-        var response = await resultTask();
+        var response = await sendRequest();
 
         if (response.IsSuccessStatusCode)
         {
@@ -194,9 +193,7 @@ public class StateService(
             {
                 return null;
             }
-            var project = dtoProject.ToProject();
-
-            return project;
+            return dtoProject.ToProject();
         }
         throw new Exception(await response.Content.ReadAsStringAsync());
     }
@@ -371,9 +368,7 @@ public class StateService(
         var response = await client.GetAsync($"api/devices/pairable/{deviceId}");
         if (response.IsSuccessStatusCode)
         {
-            var device = JsonSerializer.Deserialize<Device>(await response.Content.ReadAsStringAsync(), _jsonOptions);
-
-            return device;
+            return JsonSerializer.Deserialize<Device>(await response.Content.ReadAsStringAsync(), _jsonOptions);
         }
         throw new Exception(await response.Content.ReadAsStringAsync());
     }
@@ -387,9 +382,7 @@ public class StateService(
         var response = await client.GetAsync($"api/modems/assignable/{modemId}");
         if (response.IsSuccessStatusCode)
         {
-            var modem = JsonSerializer.Deserialize<Modem>(await response.Content.ReadAsStringAsync(), _jsonOptions);
-
-            return modem;
+            return JsonSerializer.Deserialize<Modem>(await response.Content.ReadAsStringAsync(), _jsonOptions);
         }
         throw new Exception(await response.Content.ReadAsStringAsync());
     }

@@ -136,6 +136,6 @@ public class Store
         long Mod(long x) => (x % line + line) % line;
         var now = Mod(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - origin);
         return (device.Schedule ?? []).Any(t => t.Enabled && Enumerable.Range(0, 7).Any(i =>
-            (t.Days >> i & 1) == 1 && Mod(now - i * 86400L - (long)t.StartTime.TotalSeconds) < t.Duration.TotalSeconds));
+            (t.Days >> i & 1) == 1 && Mod(now - i * TimeSpan.SecondsPerDay - (long)t.StartTime.TotalSeconds) < t.Duration.TotalSeconds));
     }
 }

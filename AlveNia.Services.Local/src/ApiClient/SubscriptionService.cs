@@ -18,7 +18,7 @@ public class SubscriptionService(IHttpClientFactory httpClientFactory, IAuthenti
 
     private HttpClient Client => _httpClientFactory.CreateClient("subscription");
 
-    public bool SignInAsync(SignInRequest signInRequest)
+    public bool SignIn(SignInRequest signInRequest)
         => _authenticationService.LoginAsync(signInRequest.PhoneNumber, signInRequest.Pin).GetAwaiter().GetResult();
 
     public async Task<string> CreateNewSubscription(SubscriptionRequest subscriptionRequest)

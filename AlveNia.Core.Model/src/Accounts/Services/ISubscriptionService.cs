@@ -5,7 +5,7 @@ namespace AlveNia.Core.Model.Accounts.Services
 {
     public interface ISubscriptionService
     {
-        bool SignInAsync(SignInRequest signInRequest);
+        bool SignIn(SignInRequest signInRequest);
         Task<String> CreateNewSubscription(SubscriptionRequest subscriptionRequest);
         Task<Subscription> GetSubscription(String subId);
         Task<Subscription> GetSubscriptionByPhoneNumber(String phoneNumber);

@@ -17,7 +17,7 @@ namespace AlveNia.Mobile.Platforms.Android
     {
         /// <summary>
         /// Static, so the data pushed by PushNotificationData is visible to any instance until
-        /// PeekNotificationData takes it.
+        /// TakeNotificationData takes it.
         /// </summary>
         static Model.NotificationData NotificationData;
 
@@ -236,7 +236,7 @@ namespace AlveNia.Mobile.Platforms.Android
         /// Takes the data rather than only reading it: a copy is returned and the stored data is
         /// cleared, so a second call returns null.
         /// </summary>
-        public Model.NotificationData PeekNotificationData()
+        public Model.NotificationData TakeNotificationData()
         {
             if(NotificationData == null)
             {
